@@ -115,6 +115,7 @@ public class GameScript : MonoBehaviour {
             sInitialized = true;
 
             onProfileSelected();
+            updateSoundVolume();
         } else {
             Destroy(this.gameObject);
         }

@@ -57,7 +57,7 @@ public class IntroScript : MonoBehaviour
         {
             if (state != lastState)
             {
-                if (state == InputState.MouseSingleTouchReleased)
+                if (state == InputState.None && lastState == InputState.Navigate)
                 {
                     onSingleTouchUp();
                 }

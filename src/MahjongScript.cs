@@ -1132,7 +1132,7 @@ public class MahjongScript : MonoBehaviour
         if (!loadFinal)
         {
             MahjongUI.showLevelComplete();
-            while (MahjongUI.State != MahjongUI.StateIndex.None) yield return null;
+            while (MahjongUI.State != MahjongUI.WindowState.None) yield return null;
         }
 
         MahjongUI.fadeIn(1f);

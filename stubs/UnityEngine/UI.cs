@@ -1,0 +1,185 @@
+// Stand-in for Unity's UI (UnityEngine.UI), events (UnityEngine.Events) and event system
+// (UnityEngine.EventSystems): the widgets hold their values and raise their events when the
+// stand-in player presses, types, slides or toggles them. Nothing is drawn.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine.Events
+{
+	public delegate void UnityAction();
+	public delegate void UnityAction<T0>(T0 arg0);
+
+	public abstract class UnityEventBase { }
+
+	public class UnityEvent : UnityEventBase
+	{
+		private readonly List<UnityAction> mListeners = new List<UnityAction>();
+		public void AddListener(UnityAction call) => mListeners.Add(call);
+		public void RemoveListener(UnityAction call) => mListeners.Remove(call);
+		public void RemoveAllListeners() => mListeners.Clear();
+		public void Invoke() { foreach (var l in mListeners.ToList()) l(); }
+	}
+
+	public class UnityEvent<T0> : UnityEventBase
+	{
+		private readonly List<UnityAction<T0>> mListeners = new List<UnityAction<T0>>();
+		public void AddListener(UnityAction<T0> call) => mListeners.Add(call);
+		public void RemoveListener(UnityAction<T0> call) => mListeners.Remove(call);
+		public void RemoveAllListeners() => mListeners.Clear();
+		public void Invoke(T0 arg) { foreach (var l in mListeners.ToList()) l(arg); }
+	}
+}
+
+namespace UnityEngine.EventSystems
+{
+	public class BaseEventData { }
+	public class PointerEventData : BaseEventData
+	{
+		public Vector2 position { get; set; }
+	}
+
+	public interface IEventSystemHandler { }
+	public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
+	public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
+	public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
+	public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
+	public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
+
+	public class UIBehaviour : MonoBehaviour { }
+
+	/// <summary>One for the whole program: the selection that a pressed button sets.</summary>
+	public class EventSystem : UIBehaviour
+	{
+		public static EventSystem current { get; } = new EventSystem();
+		public GameObject currentSelectedGameObject { get; private set; }
+		public void SetSelectedGameObject(GameObject selected) => currentSelectedGameObject = selected;
+		public bool IsPointerOverGameObject() => false;
+		public bool IsPointerOverGameObject(int pointerId) => false;
+	}
+}
+
+namespace UnityEngine.UI
+{
+	using UnityEngine.Events;
+	using UnityEngine.EventSystems;
+
+	public class Graphic : UIBehaviour
+	{
+		public virtual Color color { get; set; } = Color.white;
+		public bool raycastTarget { get; set; } = true;
+		public RectTransform rectTransform => (RectTransform)transform;
+		public Material material { get; set; }
+		public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) => color = new Color(color.r, color.g, color.b, alpha);
+	}
+
+	public class MaskableGraphic : Graphic { }
+
+	public class Image : MaskableGraphic
+	{
+		public enum Type { Simple, Sliced, Tiled, Filled }
+		public Sprite sprite { get; set; }
+		public Sprite overrideSprite { get => sprite; set => sprite = value; }
+		public float fillAmount { get; set; } = 1;
+		public Type type { get; set; }
+		public bool preserveAspect { get; set; }
+		public void SetNativeSize() { if (sprite != null) rectTransform.sizeDelta = sprite.rect.size; }
+	}
+
+	public class RawImage : MaskableGraphic
+	{
+		public Texture texture { get; set; }
+		public Rect uvRect { get; set; } = new Rect(0, 0, 1, 1);
+	}
+
+	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+
+	public class Text : MaskableGraphic
+	{
+		public string text { get; set; } = "";
+		public int fontSize { get; set; } = 14;
+		public TextAnchor alignment { get; set; }
+	}
+
+	public class Selectable : UIBehaviour
+	{
+		public bool interactable { get; set; } = true;
+		public Graphic targetGraphic { get; set; }
+		public Image image { get => GetComponent<Image>(); set { } }
+		public virtual void Select() => EventSystem.current.SetSelectedGameObject(gameObject);
+	}
+
+	public class Button : Selectable
+	{
+		public class ButtonClickedEvent : UnityEvent { }
+		public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+	}
+
+	public class Slider : Selectable
+	{
+		public class SliderEvent : UnityEvent<float> { }
+		private float mValue;
+		public float minValue { get; set; } = 0;
+		public float maxValue { get; set; } = 1;
+		public bool wholeNumbers { get; set; }
+		public SliderEvent onValueChanged { get; set; } = new SliderEvent();
+		public float value
+		{
+			get => mValue;
+			set
+			{
+				float v = Mathf.Clamp(value, minValue, maxValue);
+				if (wholeNumbers) v = Mathf.RoundToInt(v);
+				if (v == mValue) return;
+				mValue = v;
+				onValueChanged.Invoke(v);
+			}
+		}
+	}
+
+	public class Toggle : Selectable
+	{
+		public class ToggleEvent : UnityEvent<bool> { }
+		private bool mIsOn;
+		public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
+		public bool isOn
+		{
+			get => mIsOn;
+			set { if (mIsOn == value) return; mIsOn = value; onValueChanged.Invoke(value); }
+		}
+	}
+
+	public class InputField : Selectable
+	{
+		public class SubmitEvent : UnityEvent<string> { }
+		public class OnChangeEvent : UnityEvent<string> { }
+		private string mText = "";
+		public int characterLimit { get; set; }
+		public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
+		public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
+		public string text
+		{
+			get => mText;
+			set
+			{
+				string v = value ?? "";
+				if (characterLimit > 0 && v.Length > characterLimit) v = v.Substring(0, characterLimit);
+				if (v == mText) return;
+				mText = v;
+				onValueChanged.Invoke(v);
+			}
+		}
+		public void ActivateInputField() { }
+	}
+}
+
+namespace Spine.Unity
+{
+	/// <summary>Stand-in for Spine's animation runtime component: holds what is set on it.</summary>
+	public class SkeletonAnimation : UnityEngine.MonoBehaviour
+	{
+		public bool loop { get; set; }
+		public string AnimationName { get; set; }
+		public float timeScale { get; set; } = 1;
+	}
+}
