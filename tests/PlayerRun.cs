@@ -28,8 +28,7 @@ public sealed class PlayerRun : IDisposable
 	/// <summary>Plays the commands, one a line, and returns everything printed.</summary>
 	public string Play(params string[] commands)
 	{
-		string config = new DirectoryInfo(AppContext.BaseDirectory).Parent.Parent.Name;
-		var info = new ProcessStartInfo("dotnet", Path.Combine(Root, "stubs/Player/bin", config, "net10.0/Player.dll"))
+		var info = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Player.dll"))
 		{
 			RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false
 		};
