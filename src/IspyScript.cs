@@ -794,8 +794,10 @@ public class IspyScript: MonoBehaviour
             {
                 Objects.Add(new KeyValuePair<GameObject, GameObject>(obj, null));
             }
-            else if (singleMode)
+            else if (singleMode || Objects.Count == 0 || Objects[Objects.Count - 1].Value != null)
             {
+                // Alone too in identical mode when no entry before it waits for a second side: the
+                // first side of its own entry was found before the save.
                 Objects.Add(new KeyValuePair<GameObject, GameObject>(null, obj));
             }
             else

@@ -24,7 +24,7 @@ public class UIFaderScript : MonoBehaviour
     internal static proc.Processor Processor;
 
     /// <summary>
-    /// The speed of startHiding(): it clears the fader in 1 / Speed seconds.
+    /// The speed of startHiding(): the opacity falls by Speed a second.
     /// </summary>
     public float Speed = 1f;
 
@@ -88,13 +88,14 @@ public class UIFaderScript : MonoBehaviour
     }
 
     /// <summary>
-    /// Fades from opacity from down to none in 1 / speed seconds; a click then calls nothing.
+    /// Fades from opacity from down to none, by speed a second; a click then calls nothing. Alpha is
+    /// then the opacity seen, as MainMenuUI's and MahjongUI's fades to black read it.
     /// </summary>
     public void startHiding(float from, float speed)
     {
         mOnClick = null;
-        mMaxAlpha = from;
-        mAlpha = 1f;
+        mMaxAlpha = 1f;
+        mAlpha = from;
         mFadeSpeed = speed;
         mState = FaderState.Hiding;
     }

@@ -14,6 +14,7 @@ using UnityEngine.UI;
 public static class Program
 {
 	private static readonly bool sHandheld = SystemInfo.deviceType == DeviceType.Handheld;
+	private static string sLine;
 
 	public static int Main()
 	{
@@ -25,6 +26,7 @@ public static class Program
 		string line;
 		while (!Engine.QuitRequested && (line = Console.ReadLine()) != null)
 		{
+			sLine = line;
 			line = line.Trim();
 			if (line == "" || line.StartsWith("#")) continue;
 			Console.WriteLine("> " + line);
@@ -81,7 +83,9 @@ public static class Program
 				break;
 			case "type":
 				var field = go.GetComponent<InputField>();
-				field.text = string.Join(" ", words.Skip(2));
+				// The text as typed, spaces kept: all after "type NAME ".
+				string typed = sLine.TrimStart();
+				field.text = typed.Substring(Math.Min(typed.Length, typed.IndexOf(" " + name) + name.Length + 2));
 				field.onEndEdit.Invoke(field.text);
 				break;
 			case "slide":
@@ -159,10 +163,12 @@ public static class Program
 		frame();
 	}
 
-	/// <summary>Prints the scene, its texts, buttons, pickable objects and what is playing.</summary>
+	/// <summary>Prints the scene, where its camera looks, its texts, buttons, pickable objects and what is playing, at what volume.</summary>
 	private static void show()
 	{
 		Console.WriteLine("scene: " + Engine.ActiveScene);
+		// Where the view looks: two fingers pan the board by moving the camera.
+		if (Camera.main != null) Console.WriteLine("  camera " + (Vector2)Camera.main.transform.position);
 		var live = Engine.liveObjects().Where(g => g.activeInHierarchy).ToList();
 		foreach (var text in live.SelectMany(g => g.GetComponents<Text>()).Where(t => t.enabled && t.text != ""))
 			Console.WriteLine("  text " + path(text.gameObject) + ": " + text.text.Replace("\n", " / "));
@@ -174,6 +180,6 @@ public static class Program
 			Console.WriteLine("  object " + collider.name + (sprite == null ? "" : " " + sprite.sprite?.name + " " + sprite.color));
 		}
 		foreach (var audio in live.SelectMany(g => g.GetComponents<AudioSource>()).Where(a => a.isPlaying))
-			Console.WriteLine("  playing " + audio.clip.name);
+			Console.WriteLine("  playing " + audio.clip.name + " " + audio.volume.ToString("0.##", CultureInfo.InvariantCulture));
 	}
 }

@@ -179,11 +179,20 @@ namespace UnityEngine
 		public float volume { get; set; } = 1;
 		public bool playOnAwake { get; set; }
 
-		/// <summary>Prints `play clip volume`; the clip then plays for its length unless it loops.</summary>
+		private static readonly List<AudioSource> sStarted = new List<AudioSource>();
+
+		/// <summary>Prints `play clip volume` at the end of the frame, with the volume set in the frame, as Unity's
+		/// audio starts only then; the clip then plays for its length unless it loops.</summary>
 		public void Play()
 		{
 			mStart = Time.time;
-			Engine.print(string.Format(System.Globalization.CultureInfo.InvariantCulture, "play {0} {1:0.##}", clip?.name ?? "(none)", volume));
+			if (!sStarted.Contains(this)) sStarted.Add(this);
+		}
+		internal static void printStarted()
+		{
+			foreach (var source in sStarted.Where(s => s && s.mStart >= 0))
+				Engine.print(string.Format(System.Globalization.CultureInfo.InvariantCulture, "play {0} {1:0.##}", source.clip?.name ?? "(none)", source.volume));
+			sStarted.Clear();
 		}
 		public void PlayOneShot(AudioClip clip) => Engine.print(string.Format(System.Globalization.CultureInfo.InvariantCulture, "play {0} {1:0.##}", clip?.name ?? "(none)", volume));
 		public void Stop() => mStart = -1;

@@ -118,6 +118,7 @@ namespace UnityEngine
 			foreach (var mb in behaviours().Where(b => b.mStarted).ToList())
 				if (runs(mb)) call(mb, "LateUpdate", null);
 			stepCoroutines(true);
+			AudioSource.printStarted();
 			foreach (var d in sDestroys.Where(d => d.time <= Time.time).ToList())
 			{
 				sDestroys.Remove(d);
