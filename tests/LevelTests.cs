@@ -4,6 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
+[Collection("Engine")]
 public class LevelTests
 {
 	private static Layout layoutOf(params (int layer, int x, int y)[] tiles)

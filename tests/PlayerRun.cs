@@ -47,21 +47,25 @@ public sealed class PlayerRun : IDisposable
 	public void Dispose() => Directory.Delete(DataPath, true);
 }
 
-/// <summary>The promo server's stand-in: the one .ci/run started, or one of the test's own.</summary>
+/// <summary>
+/// The promo server's stand-in serving stubs/promo (the one .ci/run started, else one of the test's
+/// own), or one of the test's own serving the given folder.
+/// </summary>
 public sealed class PromoServer : IDisposable
 {
 	private readonly Process mProcess;
-	public readonly string Address = Environment.GetEnvironmentVariable("UNITY_PROMO_ADDRESS");
+	public readonly string Address;
 
-	public PromoServer()
+	public PromoServer(string folder = null)
 	{
+		Address = folder == null ? Environment.GetEnvironmentVariable("UNITY_PROMO_ADDRESS") : null;
 		if (Address != null) return;
 		var listener = new TcpListener(IPAddress.Loopback, 0);
 		listener.Start();
 		int port = ((IPEndPoint)listener.LocalEndpoint).Port;
 		listener.Stop();
 		Address = "127.0.0.1:" + port;
-		mProcess = Process.Start(new ProcessStartInfo("python3", $"-m http.server --bind 127.0.0.1 {port} --directory {Path.Combine(PlayerRun.Root, "stubs/promo")}")
+		mProcess = Process.Start(new ProcessStartInfo("python3", $"-m http.server --bind 127.0.0.1 {port} --directory {folder ?? Path.Combine(PlayerRun.Root, "stubs/promo")}")
 		{
 			RedirectStandardError = true, RedirectStandardOutput = true
 		});

@@ -1,9 +1,5 @@
-using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Text.RegularExpressions;
-using System.Threading;
 using Xunit;
 
 public class PromoTests
@@ -32,7 +28,8 @@ public class PromoTests
 		string folder = Directory.CreateTempSubdirectory("promo-test").FullName;
 		string feed = File.ReadAllText(Path.Combine(PlayerRun.Root, "stubs/promo/promo2.xml"));
 		File.WriteAllText(Path.Combine(folder, "promo2.xml"), feed);
-		Process feedServer = serve(folder, out run.PromoAddress);
+		using var feedServer = new PromoServer(folder);
+		run.PromoAddress = feedServer.Address;
 		try
 		{
 			string output = run.Play("wait 8", "click moregames_button", "wait 1", "show", "click banner1");
@@ -48,8 +45,6 @@ public class PromoTests
 		}
 		finally
 		{
-			feedServer.Kill();
-			feedServer.WaitForExit();
 			Directory.Delete(folder, true);
 		}
 	}
@@ -63,25 +58,5 @@ public class PromoTests
 		Assert.DoesNotContain("moregames_button/button", output);
 		Assert.DoesNotContain("dialog_moregames", output);
 		Assert.DoesNotContain("EXCEPTION", output);
-	}
-
-	/// <summary>Serves a folder of the test's own as the promo server, as PromoServer serves stubs/promo.</summary>
-	private static Process serve(string folder, out string address)
-	{
-		var listener = new TcpListener(IPAddress.Loopback, 0);
-		listener.Start();
-		int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-		listener.Stop();
-		address = "127.0.0.1:" + port;
-		var process = Process.Start(new ProcessStartInfo("python3", $"-m http.server --bind 127.0.0.1 {port} --directory {folder}")
-		{
-			RedirectStandardError = true, RedirectStandardOutput = true
-		});
-		for (int i = 0; i < 50; i++)
-		{
-			try { using var client = new TcpClient("127.0.0.1", port); break; }
-			catch (SocketException) { Thread.Sleep(100); }
-		}
-		return process;
 	}
 }

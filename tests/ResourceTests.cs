@@ -5,6 +5,7 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
+[Collection("Engine")]
 public class ResourceTests
 {
 	[Fact]

@@ -14,7 +14,6 @@ using UnityEngine.UI;
 public static class Program
 {
 	private static readonly bool sHandheld = SystemInfo.deviceType == DeviceType.Handheld;
-	private static string sLine;
 
 	public static int Main()
 	{
@@ -26,12 +25,12 @@ public static class Program
 		string line;
 		while (!Engine.QuitRequested && (line = Console.ReadLine()) != null)
 		{
-			sLine = line;
+			string typed = line.TrimStart();
 			line = line.Trim();
 			if (line == "" || line.StartsWith("#")) continue;
 			Console.WriteLine("> " + line);
 			if (line == "quit") break;
-			try { command(line.Split(' ', StringSplitOptions.RemoveEmptyEntries)); }
+			try { command(line.Split(' ', StringSplitOptions.RemoveEmptyEntries), typed); }
 			catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException) { Console.WriteLine("bad command: " + line); }
 		}
 		if (Engine.QuitRequested) Console.WriteLine("quit");
@@ -62,7 +61,8 @@ public static class Program
 
 	private static float number(string s) => float.Parse(s, CultureInfo.InvariantCulture);
 
-	private static void command(string[] words)
+	/// <summary>Runs one command; typed is its line as typed, for the text of `type`.</summary>
+	private static void command(string[] words, string typed)
 	{
 		string name = words.Length > 1 ? words[1] : "";
 		switch (words[0])
@@ -77,15 +77,14 @@ public static class Program
 		{
 			case "click":
 				var button = go.GetComponent<Button>() ?? go.transform.Find("button")?.GetComponent<Button>();
-				if (button == null || !button.interactable || !button.gameObject.activeInHierarchy) { Console.WriteLine("cannot click " + name); return; }
+				if (button == null || !pressable(button)) { Console.WriteLine("cannot click " + name); return; }
 				EventSystem.current.SetSelectedGameObject(button.gameObject);
 				button.onClick.Invoke();
 				break;
 			case "type":
 				var field = go.GetComponent<InputField>();
 				// The text as typed, spaces kept: all after "type NAME ".
-				string typed = sLine.TrimStart();
-				field.text = typed.Substring(Math.Min(typed.Length, typed.IndexOf(" " + name) + name.Length + 2));
+				field.text = typed.Split(' ', 3).ElementAtOrDefault(2) ?? "";
 				field.onEndEdit.Invoke(field.text);
 				break;
 			case "slide":
@@ -119,6 +118,10 @@ public static class Program
 		}
 		frame();
 	}
+
+	/// <summary>A pointer reaches a button through a graphic that is shown on it or its children.</summary>
+	private static bool pressable(Button button) => button.enabled && button.interactable && button.gameObject.activeInHierarchy
+		&& button.GetComponentsInChildren<Graphic>().Any(g => g.enabled && g.raycastTarget);
 
 	/// <summary>The newest active object whose name or path ends with the given name.</summary>
 	private static GameObject find(string name) => Engine.liveObjects().Where(g => g.activeInHierarchy && (g.name == name || path(g).EndsWith("/" + name))).LastOrDefault();
@@ -172,7 +175,7 @@ public static class Program
 		var live = Engine.liveObjects().Where(g => g.activeInHierarchy).ToList();
 		foreach (var text in live.SelectMany(g => g.GetComponents<Text>()).Where(t => t.enabled && t.text != ""))
 			Console.WriteLine("  text " + path(text.gameObject) + ": " + text.text.Replace("\n", " / "));
-		foreach (var button in live.SelectMany(g => g.GetComponents<Button>()).Where(b => b.enabled && b.interactable))
+		foreach (var button in live.SelectMany(g => g.GetComponents<Button>()).Where(pressable))
 			Console.WriteLine("  button " + path(button.gameObject));
 		foreach (var collider in live.SelectMany(g => g.GetComponents<Collider2D>()).Where(c => c.enabled))
 		{
