@@ -52,38 +52,32 @@ namespace UnityEngine
 			asset.name = name;
 			return type.IsInstanceOfType(asset) ? asset : null;
 		}
-
-		public static void UnloadUnusedAssets() { }
 	}
 
 	public class TextAsset : Object
 	{
 		public TextAsset(string text) { this.text = text; }
 		public string text { get; }
-		public byte[] bytes => System.Text.Encoding.UTF8.GetBytes(text);
 	}
 
 	public class Texture : Object
 	{
 		public virtual int width { get; protected set; }
 		public virtual int height { get; protected set; }
-		public FilterMode filterMode { get; set; }
 		public TextureWrapMode wrapMode { get; set; }
 	}
 
-	public enum FilterMode { Point, Bilinear, Trilinear }
 	public enum TextureWrapMode { Repeat, Clamp }
-	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+	public enum TextureFormat { RGBA32 = 4, ARGB32 = 5 }
 
 	public class Texture2D : Texture
 	{
 		private byte[] mPixels;
-		public TextureFormat format { get; private set; }
 
 		public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, false) { }
 		public Texture2D(int width, int height, TextureFormat format, bool mipChain)
 		{
-			this.width = width; this.height = height; this.format = format;
+			this.width = width; this.height = height;
 			mPixels = new byte[width * height * 4];
 		}
 
@@ -104,20 +98,17 @@ namespace UnityEngine
 			new StbImageWriteSharp.ImageWriter().WritePng(mPixels, width, height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, stream);
 			return stream.ToArray();
 		}
-
-		public void Apply() { }
 	}
 
 	public class Sprite : Object
 	{
-		public Texture2D texture { get; private set; }
 		public Rect rect { get; private set; }
 		public Vector2 pivot { get; private set; }
 		public float pixelsPerUnit { get; private set; } = 100;
 
 		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100);
 		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) =>
-			new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit, name = texture?.name ?? "" };
+			new Sprite { rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit, name = texture?.name ?? "" };
 
 		/// <summary>In units: pixels / pixelsPerUnit, around the pivot.</summary>
 		public Bounds bounds
@@ -131,20 +122,12 @@ namespace UnityEngine
 		}
 	}
 
-	public class Shader : Object
-	{
-		public static Shader Find(string name) => new Shader { name = name };
-	}
+	public class Shader : Object { }
 
 	public class Material : Object
 	{
-		public Material(Shader shader) { this.shader = shader; }
-		public Material(Material source) { shader = source.shader; color = source.color; mainTexture = source.mainTexture; }
-		public Shader shader { get; set; }
-		public Color color { get; set; } = Color.white;
+		public Material(Shader shader) { }
 		public Texture mainTexture { get; set; }
-		public void SetColor(string property, Color value) => color = value;
-		public void SetTexture(string property, Texture value) => mainTexture = value;
 	}
 
 	public class Mesh : Object
@@ -152,9 +135,6 @@ namespace UnityEngine
 		public Vector3[] vertices { get; set; } = new Vector3[0];
 		public Vector2[] uv { get; set; } = new Vector2[0];
 		public int[] triangles { get; set; } = new int[0];
-		public Color[] colors { get; set; } = new Color[0];
-		public void Clear() { vertices = new Vector3[0]; uv = new Vector2[0]; triangles = new int[0]; }
-		public void RecalculateBounds() { }
 		public void RecalculateNormals() { }
 	}
 

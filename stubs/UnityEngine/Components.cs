@@ -11,9 +11,7 @@ namespace UnityEngine
 	{
 		public bool enabled { get; set; } = true;
 		public int sortingOrder { get; set; }
-		public string sortingLayerName { get; set; } = "Default";
 		public Material material { get; set; }
-		public Material sharedMaterial { get => material; set => material = value; }
 		public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
 	}
 
@@ -21,8 +19,6 @@ namespace UnityEngine
 	{
 		public Sprite sprite { get; set; }
 		public Color color { get; set; } = Color.white;
-		public bool flipX { get; set; }
-		public bool flipY { get; set; }
 
 		/// <summary>The sprite's bounds in world units.</summary>
 		public override Bounds bounds
@@ -43,20 +39,17 @@ namespace UnityEngine
 	public class MeshFilter : Component
 	{
 		public Mesh mesh { get; set; }
-		public Mesh sharedMesh { get => mesh; set => mesh = value; }
 	}
 
 	public class Collider2D : Behaviour
 	{
-		public Vector2 offset { get; set; }
-
 		/// <summary>The local box: the sprite's bounds on this object, or 1 by 1.</summary>
 		internal virtual Rect localBox()
 		{
 			var sprite = GetComponent<SpriteRenderer>()?.sprite;
-			if (sprite == null) return new Rect(offset.x - 0.5f, offset.y - 0.5f, 1, 1);
+			if (sprite == null) return new Rect(-0.5f, -0.5f, 1, 1);
 			var b = sprite.bounds;
-			return new Rect(b.min.x + offset.x, b.min.y + offset.y, b.size.x, b.size.y);
+			return new Rect(b.min.x, b.min.y, b.size.x, b.size.y);
 		}
 
 		public bool OverlapPoint(Vector2 point)
@@ -65,25 +58,9 @@ namespace UnityEngine
 			var box = localBox();
 			return local.x >= box.xMin && local.x <= box.xMax && local.y >= box.yMin && local.y <= box.yMax;
 		}
-
-		public Bounds bounds
-		{
-			get
-			{
-				var box = localBox();
-				var a = transform.TransformPoint(box.min);
-				var b = transform.TransformPoint(box.max);
-				return new Bounds((a + b) * 0.5f, new Vector3(Math.Abs(b.x - a.x), Math.Abs(b.y - a.y), 0));
-			}
-		}
 	}
 
-	public class BoxCollider2D : Collider2D
-	{
-		private Vector2? mSize;
-		public Vector2 size { get => mSize ?? localBox().size; set => mSize = value; }
-		internal override Rect localBox() => mSize is Vector2 s ? new Rect(offset.x - s.x / 2, offset.y - s.y / 2, s.x, s.y) : base.localBox();
-	}
+	public class BoxCollider2D : Collider2D { }
 
 	public class PolygonCollider2D : Collider2D { }
 
@@ -92,7 +69,6 @@ namespace UnityEngine
 		public static Collider2D[] OverlapPointAll(Vector2 point) =>
 			Engine.liveObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents<Collider2D>())
 				.Where(c => c.enabled && c.OverlapPoint(point)).ToArray();
-		public static Collider2D OverlapPoint(Vector2 point) => OverlapPointAll(point).FirstOrDefault();
 	}
 
 	public struct Ray
@@ -105,9 +81,6 @@ namespace UnityEngine
 	public struct RaycastHit
 	{
 		public Vector3 point;
-		public float distance;
-		public Collider collider;
-		public Transform transform => collider?.transform;
 	}
 
 	public class Collider : Component
@@ -122,7 +95,7 @@ namespace UnityEngine
 			if (Math.Abs(ray.direction.z) < 1e-6f) return false;
 			float d = (z - ray.origin.z) / ray.direction.z;
 			if (d < 0 || d > maxDistance) return false;
-			hitInfo = new RaycastHit { point = ray.GetPoint(d), distance = d, collider = this };
+			hitInfo = new RaycastHit { point = ray.GetPoint(d) };
 			return true;
 		}
 	}
@@ -131,12 +104,8 @@ namespace UnityEngine
 
 	public class Camera : Behaviour
 	{
-		public bool orthographic { get; set; } = true;
 		public float orthographicSize { get; set; } = 5;
-		public Color backgroundColor { get; set; }
 		public float aspect => (float)Screen.width / Screen.height;
-		public int pixelWidth => Screen.width;
-		public int pixelHeight => Screen.height;
 
 		public static Camera main => Engine.liveObjects().Where(g => g.activeInHierarchy).Select(g => g.GetComponent<Camera>()).FirstOrDefault(c => c != null && c.enabled);
 
@@ -161,14 +130,9 @@ namespace UnityEngine
 		}
 	}
 
-	public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
-
 	public class Canvas : Behaviour
 	{
 		public int sortingOrder { get; set; }
-		public RenderMode renderMode { get; set; }
-		public Camera worldCamera { get; set; }
-		public float scaleFactor { get; set; } = 1;
 	}
 
 	public class AudioSource : Behaviour
@@ -177,7 +141,6 @@ namespace UnityEngine
 		public AudioClip clip { get; set; }
 		public bool loop { get; set; }
 		public float volume { get; set; } = 1;
-		public bool playOnAwake { get; set; }
 
 		private static readonly List<AudioSource> sStarted = new List<AudioSource>();
 
@@ -194,11 +157,8 @@ namespace UnityEngine
 				Engine.print(string.Format(System.Globalization.CultureInfo.InvariantCulture, "play {0} {1:0.##}", source.clip?.name ?? "(none)", source.volume));
 			sStarted.Clear();
 		}
-		public void PlayOneShot(AudioClip clip) => Engine.print(string.Format(System.Globalization.CultureInfo.InvariantCulture, "play {0} {1:0.##}", clip?.name ?? "(none)", volume));
 		public void Stop() => mStart = -1;
-		public void Pause() => mStart = -1;
 		public bool isPlaying => mStart >= 0 && clip != null && (loop || Time.time - mStart < clip.length);
-		public float time => isPlaying ? (Time.time - mStart) % Math.Max(clip.length, 1e-3f) : 0;
 	}
 
 	public class ParticleSystem : Component
@@ -210,10 +170,5 @@ namespace UnityEngine
 		public struct MainModule { public float duration; }
 	}
 
-	public class Animator : Behaviour
-	{
-		public void Play(string state) { }
-		public void SetTrigger(string name) { }
-		public void SetBool(string name, bool value) { }
-	}
+	public class Animator : Behaviour { }
 }

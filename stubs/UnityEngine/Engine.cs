@@ -35,7 +35,7 @@ namespace UnityEngine
 		private static readonly List<GameObject> sObjects = new List<GameObject>();
 		private static readonly List<Coroutine> sCoroutines = new List<Coroutine>();
 		private static readonly List<(Object obj, float time)> sDestroys = new List<(Object, float)>();
-		private static readonly List<(MonoBehaviour mb, string method, float time, float repeat)> sInvokes = new List<(MonoBehaviour, string, float, float)>();
+		private static readonly List<(MonoBehaviour mb, string method, float time)> sInvokes = new List<(MonoBehaviour, string, float)>();
 		private static readonly Dictionary<(Type, string), MethodInfo> sMethods = new Dictionary<(Type, string), MethodInfo>();
 		private static bool sBuildingAsset;
 		private static string sPendingScene;
@@ -133,14 +133,11 @@ namespace UnityEngine
 			{
 				sInvokes.Remove(inv);
 				if (!inv.mb || !inv.mb.gameObject.activeInHierarchy) continue;
-				if (inv.repeat > 0) sInvokes.Add((inv.mb, inv.method, inv.time + inv.repeat, inv.repeat));
 				call(inv.mb, inv.method, null);
 			}
 		}
 
-		internal static void invoke(MonoBehaviour mb, string method, float time, float repeat) => sInvokes.Add((mb, method, Time.time + time, repeat));
-		internal static void cancelInvoke(MonoBehaviour mb, string method) => sInvokes.RemoveAll(i => i.mb == mb && (method == null || i.method == method));
-		internal static bool isInvoking(MonoBehaviour mb, string method) => sInvokes.Any(i => i.mb == mb && i.method == method);
+		internal static void invoke(MonoBehaviour mb, string method, float time) => sInvokes.Add((mb, method, Time.time + time));
 
 		internal static Coroutine startCoroutine(MonoBehaviour owner, IEnumerator routine)
 		{
@@ -149,16 +146,6 @@ namespace UnityEngine
 			sCoroutines.Add(co);
 			advance(co);
 			return co;
-		}
-
-		internal static void stopCoroutine(MonoBehaviour owner, IEnumerator routine)
-		{
-			foreach (var co in sCoroutines.Where(c => c.mOwner == owner && (routine == null || c.mStack.Contains(routine)))) co.mDone = true;
-		}
-
-		internal static void stopCoroutine(MonoBehaviour owner, string method)
-		{
-			foreach (var co in sCoroutines.Where(c => c.mOwner == owner && c.mStack.Last().GetType().Name.Contains("<" + method + ">"))) co.mDone = true;
 		}
 
 		private static void advance(Coroutine co)
@@ -231,7 +218,6 @@ namespace UnityEngine
 			sPendingScene = null;
 			foreach (var root in sObjects.Where(g => g.transform.parent == null && !g.mKeep).ToList()) destroyNow(root);
 			ActiveScene = name;
-			Time.sceneStart = Time.time;
 			SceneBuilder?.Invoke(name);
 		}
 
@@ -248,7 +234,7 @@ namespace UnityEngine
 			foreach (var root in roots) awakeTree(root);
 		}
 
-		internal static Object instantiate(Object original, Transform parent, bool worldPositionStays, (Vector3 position, Quaternion rotation)? place)
+		internal static Object instantiate(Object original)
 		{
 			var source = original as GameObject ?? (original as Component)?.gameObject;
 			if (source == null) throw new ArgumentException("The Object you want to instantiate is null.");
@@ -257,8 +243,6 @@ namespace UnityEngine
 			foreach (var pair in map.ToList()) if (pair.Key is Component c && !(c is Transform)) copyFields(c, (Component)pair.Value, map);
 			copy.name = source.name + "(Clone)";
 			copy.mActive = source.mActive;
-			if (parent != null) copy.transform.SetParent(parent, worldPositionStays);
-			if (place != null) { copy.transform.position = place.Value.position; copy.transform.rotation = place.Value.rotation; }
 			awakeTree(copy);
 			return map[original];
 		}
@@ -270,7 +254,6 @@ namespace UnityEngine
 			map[source] = go;
 			map[source.transform] = go.transform;
 			go.mActive = source.mActive;
-			go.tag = source.tag;
 			go.transform.copyLocal(source.transform);
 			foreach (var c in source.mComponents.Where(c => !(c is Transform) && !c.mDestroyed))
 			{
@@ -380,7 +363,6 @@ namespace UnityEngine
 			{
 				case SpriteRenderer r: r.sprite = Resources.Load<Sprite>(arg); break;
 				case UI.Image i: i.sprite = Resources.Load<Sprite>(arg); break;
-				case UI.RawImage ri: ri.texture = Resources.Load<Texture2D>(arg); break;
 				case UI.Text t: t.text = arg.Replace('_', ' '); break;
 				case AudioSource a: a.clip = Resources.Load<AudioClip>(arg); break;
 				case Camera cam: cam.orthographicSize = float.Parse(arg, CultureInfo.InvariantCulture); break;
@@ -392,11 +374,7 @@ namespace UnityEngine
 	{
 		public static float deltaTime { get; internal set; } = 1f / 30f;
 		public static float time { get; private set; }
-		public static float unscaledDeltaTime => deltaTime;
-		public static float realtimeSinceStartup => time;
-		public static float timeSinceLevelLoad => time - sceneStart;
 		public static int frameCount { get; private set; }
-		internal static float sceneStart;
 		internal static void advance() { time += deltaTime; frameCount++; }
 	}
 }

@@ -13,15 +13,11 @@ namespace UnityEngine
 		public static Vector2 one => new Vector2(1, 1);
 		public float magnitude => Mathf.Sqrt(x * x + y * y);
 		public float sqrMagnitude => x * x + y * y;
-		public Vector2 normalized { get { float m = magnitude; return m > 1e-5f ? this / m : zero; } }
-		public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
 		public static Vector2 Lerp(Vector2 a, Vector2 b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
 		public static Vector2 LerpUnclamped(Vector2 a, Vector2 b, float t) => new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
 		public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
 		public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
-		public static Vector2 operator -(Vector2 a) => new Vector2(-a.x, -a.y);
 		public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
-		public static Vector2 operator *(float d, Vector2 a) => new Vector2(a.x * d, a.y * d);
 		public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
 		public static bool operator ==(Vector2 a, Vector2 b) => (a - b).sqrMagnitude < 1e-10f;
 		public static bool operator !=(Vector2 a, Vector2 b) => !(a == b);
@@ -36,7 +32,6 @@ namespace UnityEngine
 	{
 		public float x, y, z;
 		public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
-		public Vector3(float x, float y) { this.x = x; this.y = y; this.z = 0; }
 		public static Vector3 zero => new Vector3(0, 0, 0);
 		public static Vector3 one => new Vector3(1, 1, 1);
 		public static Vector3 up => new Vector3(0, 1, 0);
@@ -44,15 +39,9 @@ namespace UnityEngine
 		public float magnitude => Mathf.Sqrt(x * x + y * y + z * z);
 		public float sqrMagnitude => x * x + y * y + z * z;
 		public Vector3 normalized { get { float m = magnitude; return m > 1e-5f ? this / m : zero; } }
-		public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
-		public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
-		public static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t) => new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
-		public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
 		public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
 		public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
-		public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
 		public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
-		public static Vector3 operator *(float d, Vector3 a) => new Vector3(a.x * d, a.y * d, a.z * d);
 		public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
 		public static bool operator ==(Vector3 a, Vector3 b) => (a - b).sqrMagnitude < 1e-10f;
 		public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
@@ -61,24 +50,14 @@ namespace UnityEngine
 		public override string ToString() => string.Format("({0:F1}, {1:F1}, {2:F1})", x, y, z);
 	}
 
-	public struct Vector4
-	{
-		public float x, y, z, w;
-		public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
-	}
-
 	public struct Vector2Int
 	{
 		public int x, y;
 		public Vector2Int(int x, int y) { this.x = x; this.y = y; }
-		public static Vector2Int zero => new Vector2Int(0, 0);
-		public static Vector2Int operator +(Vector2Int a, Vector2Int b) => new Vector2Int(a.x + b.x, a.y + b.y);
-		public static Vector2Int operator -(Vector2Int a, Vector2Int b) => new Vector2Int(a.x - b.x, a.y - b.y);
 		public static bool operator ==(Vector2Int a, Vector2Int b) => a.x == b.x && a.y == b.y;
 		public static bool operator !=(Vector2Int a, Vector2Int b) => !(a == b);
 		public override bool Equals(object o) => o is Vector2Int v && this == v;
 		public override int GetHashCode() => x * 73856093 ^ y;
-		public static implicit operator Vector2(Vector2Int v) => new Vector2(v.x, v.y);
 		public override string ToString() => string.Format("({0}, {1})", x, y);
 	}
 
@@ -86,34 +65,18 @@ namespace UnityEngine
 	{
 		public int x, y, width, height;
 		public RectInt(int x, int y, int width, int height) { this.x = x; this.y = y; this.width = width; this.height = height; }
-		public int xMin => x;
-		public int yMin => y;
-		public int xMax => x + width;
-		public int yMax => y + height;
-		public Vector2Int position => new Vector2Int(x, y);
-		public Vector2Int size => new Vector2Int(width, height);
-		public bool Overlaps(RectInt o) => o.xMax > xMin && o.xMin < xMax && o.yMax > yMin && o.yMin < yMax;
-		public bool Contains(Vector2Int p) => p.x >= xMin && p.y >= yMin && p.x < xMax && p.y < yMax;
 	}
 
 	public struct Rect
 	{
 		public float x, y, width, height;
 		public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
-		public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y) { }
 		public void Set(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
 		public float xMin { get => x; set { width += x - value; x = value; } }
 		public float yMin { get => y; set { height += y - value; y = value; } }
 		public float xMax { get => x + width; set => width = value - x; }
 		public float yMax { get => y + height; set => height = value - y; }
-		public Vector2 position { get => new Vector2(x, y); set { x = value.x; y = value.y; } }
 		public Vector2 size { get => new Vector2(width, height); set { width = value.x; height = value.y; } }
-		public Vector2 center => new Vector2(x + width / 2, y + height / 2);
-		public Vector2 min => new Vector2(xMin, yMin);
-		public Vector2 max => new Vector2(xMax, yMax);
-		public bool Contains(Vector2 p) => p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax;
-		public bool Contains(Vector3 p) => Contains((Vector2)p);
-		public bool Overlaps(Rect o) => o.xMax > xMin && o.xMin < xMax && o.yMax > yMin && o.yMin < yMax;
 		public override string ToString() => string.Format("(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height);
 	}
 
@@ -123,8 +86,6 @@ namespace UnityEngine
 		public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size * 0.5f; }
 		public Vector3 size { get => extents * 2; set => extents = value * 0.5f; }
 		public Vector3 min => center - extents;
-		public Vector3 max => center + extents;
-		public bool Contains(Vector3 p) => p.x >= min.x && p.x <= max.x && p.y >= min.y && p.y <= max.y && p.z >= min.z && p.z <= max.z;
 	}
 
 	public struct Color
@@ -133,27 +94,12 @@ namespace UnityEngine
 		public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
 		public Color(float r, float g, float b) : this(r, g, b, 1) { }
 		public static Color white => new Color(1, 1, 1, 1);
-		public static Color black => new Color(0, 0, 0, 1);
-		public static Color clear => new Color(0, 0, 0, 0);
-		public static Color red => new Color(1, 0, 0, 1);
-		public static Color green => new Color(0, 1, 0, 1);
-		public static Color gray => new Color(0.5f, 0.5f, 0.5f, 1);
-		public static Color yellow => new Color(1, 0.92f, 0.016f, 1);
-		public static Color Lerp(Color a, Color b, float t) { t = Mathf.Clamp01(t); return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t); }
 		public static Color operator *(Color a, Color b) => new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a);
-		public static Color operator *(Color a, float d) => new Color(a.r * d, a.g * d, a.b * d, a.a * d);
-		public static Color operator +(Color a, Color b) => new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a);
 		public static bool operator ==(Color a, Color b) => a.r == b.r && a.g == b.g && a.b == b.b && a.a == b.a;
 		public static bool operator !=(Color a, Color b) => !(a == b);
 		public override bool Equals(object o) => o is Color c && this == c;
 		public override int GetHashCode() => r.GetHashCode() ^ g.GetHashCode() ^ b.GetHashCode() ^ a.GetHashCode();
 		public override string ToString() => string.Format("RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
-	}
-
-	public struct Color32
-	{
-		public byte r, g, b, a;
-		public Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; }
 	}
 
 	public struct Quaternion
@@ -203,16 +149,6 @@ namespace UnityEngine
 		}
 
 		public static Quaternion Inverse(Quaternion q) => new Quaternion(-q.x, -q.y, -q.z, q.w);
-		public static Quaternion Lerp(Quaternion a, Quaternion b, float t) => Slerp(a, b, t);
-		public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
-		{
-			t = Mathf.Clamp01(t);
-			float dot = a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
-			if (dot < 0) { b = new Quaternion(-b.x, -b.y, -b.z, -b.w); }
-			var q = new Quaternion(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t);
-			float m = Mathf.Sqrt(q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w);
-			return new Quaternion(q.x / m, q.y / m, q.z / m, q.w / m);
-		}
 	}
 
 	public struct Matrix4x4
@@ -282,18 +218,13 @@ namespace UnityEngine
 		public const float PI = (float)Math.PI;
 		public const float Deg2Rad = PI / 180f;
 		public const float Rad2Deg = 180f / PI;
-		public const float Epsilon = float.Epsilon;
 		public static float Sin(float f) => (float)Math.Sin(f);
 		public static float Cos(float f) => (float)Math.Cos(f);
 		public static float Asin(float f) => (float)Math.Asin(f);
 		public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
 		public static float Sqrt(float f) => (float)Math.Sqrt(f);
 		public static float Abs(float f) => Math.Abs(f);
-		public static int Abs(int f) => Math.Abs(f);
 		public static float Pow(float f, float p) => (float)Math.Pow(f, p);
-		public static float Min(float a, float b) => Math.Min(a, b);
-		public static int Min(int a, int b) => Math.Min(a, b);
-		public static float Max(float a, float b) => Math.Max(a, b);
 		public static int Max(int a, int b) => Math.Max(a, b);
 		public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
 		public static int Clamp(int v, int min, int max) => v < min ? min : v > max ? max : v;
@@ -301,11 +232,6 @@ namespace UnityEngine
 		public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
 		public static float Repeat(float t, float length) => Clamp(t - (float)Math.Floor(t / length) * length, 0, length);
 		public static int RoundToInt(float f) => (int)Math.Round(f, MidpointRounding.ToEven);
-		public static int FloorToInt(float f) => (int)Math.Floor(f);
-		public static int CeilToInt(float f) => (int)Math.Ceiling(f);
-		public static float Floor(float f) => (float)Math.Floor(f);
-		public static float Sign(float f) => f >= 0 ? 1 : -1;
-		public static bool Approximately(float a, float b) => Math.Abs(a - b) < 1e-6f * Math.Max(1, Math.Max(Math.Abs(a), Math.Abs(b)));
 	}
 
 	public static class Random
@@ -314,6 +240,5 @@ namespace UnityEngine
 		private static System.Random sRandom = Environment.GetEnvironmentVariable("UNITY_RANDOM_SEED") is string s && int.TryParse(s, out int seed) ? new System.Random(seed) : new System.Random();
 		public static float Range(float min, float max) => min + (float)sRandom.NextDouble() * (max - min);
 		public static int Range(int min, int max) => max <= min ? min : sRandom.Next(min, max);
-		public static float value => (float)sRandom.NextDouble();
 	}
 }

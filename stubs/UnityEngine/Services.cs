@@ -14,12 +14,7 @@ namespace UnityEngine
 	public static class Debug
 	{
 		public static void Log(object message) => Engine.print(message?.ToString() ?? "Null");
-		public static void LogWarning(object message) => Log(message);
-		public static void LogError(object message) => Log(message);
-		public static void LogException(Exception e) => Engine.logException(e);
 	}
-
-	public enum RuntimePlatform { LinuxPlayer, WindowsPlayer, OSXPlayer, Android, IPhonePlayer }
 
 	public static class Application
 	{
@@ -33,9 +28,6 @@ namespace UnityEngine
 			}
 		}
 		public static string streamingAssetsPath => Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
-		public static string dataPath => AppContext.BaseDirectory;
-		public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-		public static bool isMobilePlatform => false;
 		public static void Quit() => Engine.QuitRequested = true;
 		public static void OpenURL(string url) => Engine.print("open " + url);
 	}
@@ -52,31 +44,22 @@ namespace UnityEngine
 		public static string GetString(string key) => GetString(key, "");
 		public static string GetString(string key, string defaultValue) => read().TryGetValue(key, out var v) ? v : defaultValue;
 		public static void SetString(string key, string value) { var p = read(); p[key] = value.Replace("\n", " "); write(p); }
-		public static int GetInt(string key, int defaultValue = 0) => int.TryParse(GetString(key, null), out int v) ? v : defaultValue;
-		public static void SetInt(string key, int value) => SetString(key, value.ToString());
-		public static bool HasKey(string key) => read().ContainsKey(key);
-		public static void DeleteKey(string key) { var p = read(); p.Remove(key); write(p); }
-		public static void Save() { }
 	}
 
 	public struct Resolution
 	{
-		public int width, height, refreshRate;
+		public int width, height;
 		public override string ToString() => width + " x " + height;
 	}
-
-	public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
 
 	public static class Screen
 	{
 		public static int width { get; private set; } = 1024;
 		public static int height { get; private set; } = 768;
-		public static bool fullScreen { get; set; }
-		public static float dpi => 96;
-		public static Resolution[] resolutions => new[] { new Resolution { width = 1024, height = 768, refreshRate = 60 }, new Resolution { width = 1280, height = 720, refreshRate = 60 }, new Resolution { width = 1920, height = 1080, refreshRate = 60 } };
+		public static Resolution[] resolutions => new[] { new Resolution { width = 1024, height = 768 }, new Resolution { width = 1280, height = 720 }, new Resolution { width = 1920, height = 1080 } };
 		public static void SetResolution(int width, int height, bool fullscreen)
 		{
-			Screen.width = width; Screen.height = height; fullScreen = fullscreen;
+			Screen.width = width; Screen.height = height;
 		}
 	}
 
@@ -87,7 +70,7 @@ namespace UnityEngine
 		public int systemHeight => 1080;
 	}
 
-	public enum DeviceType { Unknown, Handheld, Console, Desktop }
+	public enum DeviceType { Handheld, Desktop }
 
 	public static class SystemInfo
 	{
@@ -105,7 +88,7 @@ namespace UnityEngine
 		public static bool ready => true;
 	}
 
-	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+	public enum TouchPhase { Began, Moved, Stationary, Ended }
 
 	public struct Touch
 	{
@@ -123,21 +106,17 @@ namespace UnityEngine
 		public static bool[] MouseButtons { get; } = new bool[3];
 		public static float ScrollWheel { get; set; }
 		public static Touch[] touches { get; set; } = new Touch[0];
-		public static int touchCount => touches.Length;
-		public static bool touchSupported => SystemInfo.deviceType == DeviceType.Handheld;
 		public static bool GetMouseButton(int button) => MouseButtons[button];
-		public static Touch GetTouch(int index) => touches[index];
 		public static float GetAxis(string axis) => axis == "Mouse ScrollWheel" ? ScrollWheel : 0;
 	}
 
 	/// <summary>A blocking HTTP GET, so that it is done as soon as it is made.</summary>
-	public class WWW : IDisposable
+	public class WWW
 	{
 		private static readonly HttpClient sClient = new HttpClient { Timeout = TimeSpan.FromSeconds(5) };
 
 		public WWW(string url)
 		{
-			this.url = url;
 			try
 			{
 				var response = sClient.GetAsync(redirect(url)).GetAwaiter().GetResult();
@@ -165,11 +144,8 @@ namespace UnityEngine
 			return uri.Uri.ToString();
 		}
 
-		public string url { get; }
 		public byte[] bytes { get; }
 		public string error { get; }
-		public bool isDone => true;
-		public float progress => 1;
 		public string text => System.Text.Encoding.UTF8.GetString(bytes);
 		public Texture2D texture
 		{
@@ -180,20 +156,13 @@ namespace UnityEngine
 				return tex;
 			}
 		}
-		public void Dispose() { }
 	}
 }
 
 namespace UnityEngine.SceneManagement
 {
-	public struct Scene
-	{
-		public string name;
-	}
-
 	public static class SceneManager
 	{
 		public static void LoadScene(string name) => Engine.requestScene(name);
-		public static Scene GetActiveScene() => new Scene { name = Engine.ActiveScene };
 	}
 }

@@ -16,8 +16,6 @@ namespace UnityEngine.Events
 	{
 		private readonly List<UnityAction> mListeners = new List<UnityAction>();
 		public void AddListener(UnityAction call) => mListeners.Add(call);
-		public void RemoveListener(UnityAction call) => mListeners.Remove(call);
-		public void RemoveAllListeners() => mListeners.Clear();
 		public void Invoke() { foreach (var l in mListeners.ToList()) l(); }
 	}
 
@@ -25,8 +23,6 @@ namespace UnityEngine.Events
 	{
 		private readonly List<UnityAction<T0>> mListeners = new List<UnityAction<T0>>();
 		public void AddListener(UnityAction<T0> call) => mListeners.Add(call);
-		public void RemoveListener(UnityAction<T0> call) => mListeners.Remove(call);
-		public void RemoveAllListeners() => mListeners.Clear();
 		public void Invoke(T0 arg) { foreach (var l in mListeners.ToList()) l(arg); }
 	}
 }
@@ -34,17 +30,11 @@ namespace UnityEngine.Events
 namespace UnityEngine.EventSystems
 {
 	public class BaseEventData { }
-	public class PointerEventData : BaseEventData
-	{
-		public Vector2 position { get; set; }
-	}
+	public class PointerEventData : BaseEventData { }
 
 	public interface IEventSystemHandler { }
 	public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
-	public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
 	public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
-	public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
-	public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
 
 	public class UIBehaviour : MonoBehaviour { }
 
@@ -55,7 +45,6 @@ namespace UnityEngine.EventSystems
 		public GameObject currentSelectedGameObject { get; private set; }
 		public void SetSelectedGameObject(GameObject selected) => currentSelectedGameObject = selected;
 		public bool IsPointerOverGameObject() => false;
-		public bool IsPointerOverGameObject(int pointerId) => false;
 	}
 }
 
@@ -69,44 +58,29 @@ namespace UnityEngine.UI
 		public virtual Color color { get; set; } = Color.white;
 		public bool raycastTarget { get; set; } = true;
 		public RectTransform rectTransform => (RectTransform)transform;
-		public Material material { get; set; }
-		public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) => color = new Color(color.r, color.g, color.b, alpha);
 	}
 
 	public class MaskableGraphic : Graphic { }
 
 	public class Image : MaskableGraphic
 	{
-		public enum Type { Simple, Sliced, Tiled, Filled }
 		public Sprite sprite { get; set; }
-		public Sprite overrideSprite { get => sprite; set => sprite = value; }
-		public float fillAmount { get; set; } = 1;
-		public Type type { get; set; }
-		public bool preserveAspect { get; set; }
-		public void SetNativeSize() { if (sprite != null) rectTransform.sizeDelta = sprite.rect.size; }
 	}
 
 	public class RawImage : MaskableGraphic
 	{
-		public Texture texture { get; set; }
 		public Rect uvRect { get; set; } = new Rect(0, 0, 1, 1);
 	}
-
-	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
 
 	public class Text : MaskableGraphic
 	{
 		public string text { get; set; } = "";
-		public int fontSize { get; set; } = 14;
-		public TextAnchor alignment { get; set; }
 	}
 
 	public class Selectable : UIBehaviour
 	{
 		public bool interactable { get; set; } = true;
-		public Graphic targetGraphic { get; set; }
 		public Image image { get => GetComponent<Image>(); set { } }
-		public virtual void Select() => EventSystem.current.SetSelectedGameObject(gameObject);
 	}
 
 	public class Button : Selectable
@@ -152,24 +126,18 @@ namespace UnityEngine.UI
 	public class InputField : Selectable
 	{
 		public class SubmitEvent : UnityEvent<string> { }
-		public class OnChangeEvent : UnityEvent<string> { }
 		private string mText = "";
-		public int characterLimit { get; set; }
 		public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
-		public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
 		public string text
 		{
 			get => mText;
 			set
 			{
 				string v = value ?? "";
-				if (characterLimit > 0 && v.Length > characterLimit) v = v.Substring(0, characterLimit);
 				if (v == mText) return;
 				mText = v;
-				onValueChanged.Invoke(v);
 			}
 		}
-		public void ActivateInputField() { }
 	}
 }
 
