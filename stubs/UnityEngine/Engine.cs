@@ -42,12 +42,11 @@ namespace UnityEngine
 
 		/// <summary>Builds the named scene's objects; set by the player.</summary>
 		public static Action<string> SceneBuilder;
-		/// <summary>Where every line the user would see or hear is written.</summary>
-		public static Action<string> Output = Console.WriteLine;
 		public static string ActiveScene { get; private set; } = "";
 		public static bool QuitRequested { get; internal set; }
 
-		internal static void print(string line) => Output(line);
+		/// <summary>Writes a line that the user would see or hear.</summary>
+		internal static void print(string line) => Console.WriteLine(line);
 
 		internal static void register(GameObject go)
 		{
