@@ -241,7 +241,6 @@ namespace UnityEngine
 			var copy = cloneTree(source, map);
 			foreach (var pair in map.ToList()) if (pair.Key is Component c && !(c is Transform)) copyFields(c, (Component)pair.Value, map);
 			copy.name = source.name + "(Clone)";
-			copy.mActive = source.mActive;
 			awakeTree(copy);
 			return map[original];
 		}
@@ -252,7 +251,6 @@ namespace UnityEngine
 			if (source.transform is RectTransform) go.useRectTransform();
 			map[source] = go;
 			map[source.transform] = go.transform;
-			go.mActive = source.mActive;
 			go.transform.copyLocal(source.transform);
 			foreach (var c in source.mComponents.Where(c => !(c is Transform) && !c.mDestroyed))
 			{
@@ -261,7 +259,6 @@ namespace UnityEngine
 				go.mComponents.Add(nc);
 				map[c] = nc;
 			}
-			go.mActive = false;
 			foreach (var child in source.transform.mChildren)
 				cloneTree(child.gameObject, map).transform.SetParent(go.transform, false);
 			go.mActive = source.mActive;
