@@ -208,6 +208,7 @@ public class IspyScript: MonoBehaviour
                 else if (Objects[i].Value == null) continue;
                 StartCoroutine(beatCoroutine(Objects[i].Key, 0.5f, 0.5f));
                 StartCoroutine(beatCoroutine(Objects[i].Value, 0.5f, 0.5f));
+                SoundManager.playSound("hoghint");
                 return;
             }
         }
@@ -231,6 +232,7 @@ public class IspyScript: MonoBehaviour
                         if (objName1 != objName2) continue;
                         StartCoroutine(beatCoroutine(obj1, 0.5f, 0.5f));
                         StartCoroutine(beatCoroutine(obj2, 0.5f, 0.5f));
+                        SoundManager.playSound("hoghint");
                         return;
                     }
                 }

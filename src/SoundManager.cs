@@ -9,23 +9,23 @@ public static class SoundManager
 {
     public static float Volume = 1.0f;
 
-    private static GameObject mObject;
-    private static List<AudioSource> mSources;
+    private static GameObject sObject;
+    private static List<AudioSource> sSources;
 
     public static void playSound(string name)
     {
-        if (mObject == null)
+        if (sObject == null)
         {
-            mObject = new GameObject("sound_manager");
-            Object.DontDestroyOnLoad(mObject);
-            mSources = new List<AudioSource>();
+            sObject = new GameObject("sound_manager");
+            Object.DontDestroyOnLoad(sObject);
+            sSources = new List<AudioSource>();
         }
         // A source still playing is left alone, so sounds overlap.
-        AudioSource source = mSources.Find(s => !s.isPlaying);
+        AudioSource source = sSources.Find(s => !s.isPlaying);
         if (source == null)
         {
-            source = mObject.AddComponent<AudioSource>();
-            mSources.Add(source);
+            source = sObject.AddComponent<AudioSource>();
+            sSources.Add(source);
         }
         source.clip = Resources.Load("sfx/" + name) as AudioClip;
         source.volume = Volume;

@@ -24,23 +24,33 @@ public class IspyTests
 	private static int count(string text, string pattern) => Regex.Matches(text, pattern, RegexOptions.Multiline).Count;
 
 	[Fact]
-	public void ASingleRoundIsWonByClickingTheObjectsOfItsSlotsAsTheyRefillAndAHintPointsOneOut()
+	public void ASingleRoundIsWonByClickingTheObjectsWhosePicturesItsSlotsShowAndAHintPointsOneOut()
 	{
 		using var run = new PlayerRun();
 		string[] names = { "acorn1", "anchor2", "apple1", "axe1", "ball2", "banana1", "barrel1", "battery2", "bell1", "bird1", "bomb2", "book1", "boot1" };
-		prepare(run, "single_normal", names);
-		var taps = Enumerable.Repeat(names.Select(name => "tap " + name), 3).SelectMany(t => t);
-		string output = run.Play(Resume.Concat(new[] { "tap acorn1", "wait 2", "show", "wait 30", "click hint_button", "wait 4" })
-			.Concat(taps).Concat(new[] { "wait 8", "show" }).ToArray());
+		// The user taps the objects whose pictures the slots show; the seeded game replays alike, so
+		// each run goes on from the last one's final show.
+		var commands = Resume.Concat(new[] { "tap acorn1", "wait 2", "show", "wait 30", "click hint_button", "wait 4" }).ToList();
+		string output = "";
+		for (int i = 0; i < 5; i++)
+		{
+			prepare(run, "single_normal", names);
+			output = run.Play(commands.Append("show").ToArray());
+			var pictures = Regex.Matches(output.Substring(output.LastIndexOf("> show")), @"^  image \S+/slot\d/spot/\S+: (\w+)$", RegexOptions.Multiline);
+			if (pictures.Count == 0) break;
+			commands.AddRange(pictures.Select(p => "tap " + p.Groups[1].Value).Append("wait 8"));
+		}
 		Assert.Contains("dialog_instructions_pref(Clone)/comment: Find the objects shown in the slots below", output);
 		// The first object is not among the last twelve that the six slots are filled from: a click leaves it.
 		string first = MahjongTests.part(output, "tap acorn1", "wait 30");
+		Assert.Equal(6, count(first, "^  image .*/slot"));
 		Assert.DoesNotContain("play hogdouble", first);
 		Assert.Contains("object acorn1 acorn1", first);
-		Assert.Contains("play hoghint", MahjongTests.part(output, "click hint_button", "tap acorn1"));
-		// Each object goes when clicked while in a slot, and the emptied slots take the rest, the first too.
+		Assert.Contains("play hoghint", MahjongTests.part(output, "click hint_button", "wait 4"));
+		// Each object shown goes when clicked, and the emptied slots take the rest, the first too.
 		Assert.Equal(names.Length, count(output, "^play hogdouble"));
-		string end = MahjongTests.part(output, "wait 8");
+		Assert.Equal(names.Length, count(output, "^> tap ") - 1);
+		string end = output.Substring(output.LastIndexOf("> show"));
 		Assert.Contains("play mahjongfinish", output);
 		Assert.DoesNotContain("object ", end);
 		Assert.Contains("dialog_levelcomplete_pref(Clone)/comment: Level complete!", end);
@@ -51,9 +61,11 @@ public class IspyTests
 	{
 		using var run = new PlayerRun();
 		prepare(run, "pairs_normal", "apple1", "apple2", "ball1", "ball2", "cup1", "cup2");
-		string output = run.Play(Resume.Concat(new[] { "tap apple1", "tap ball2", "show", "tap ball1", "wait 2", "show",
+		string output = run.Play(Resume.Concat(new[] { "wait 30", "click hint_button", "wait 1", "tap apple1", "tap ball2", "show", "tap ball1", "wait 2", "show",
 			"tap apple1", "tap apple2", "tap cup2", "tap cup1", "wait 8", "show" }).ToArray());
 		Assert.Contains("dialog_instructions_pref(Clone)/comment: Find pairs of objects that belong together", output);
+		// A hint after its wait pulses a pair with its sound.
+		Assert.Contains("play hoghint", MahjongTests.part(output, "click hint_button", "wait 1"));
 		// Two objects of different kinds do not match: the second is selected instead of the first.
 		string wrong = MahjongTests.part(output, "tap apple1", "tap ball1");
 		Assert.DoesNotContain("play hogdouble", wrong);

@@ -43,13 +43,18 @@ public class MahjongTests
 			+ string.Concat(Enumerable.Range(0, 4).Select(i => $"<tile layer=\"0\" x=\"{16 + 2 * i}\" y=\"9\"/>")) + "</layout>");
 		string output = run.Play("wait 2", "click newgame_button", "wait 2", "click play_button", "wait 3",
 			"tap camera", "wait 1.5", "tap camera", "wait 6", "click close_button", "click shuffle_button", "wait 3",
-			"tap tile_1024", "tap tile_1027", "wait 1", "tap tile_1025", "tap tile_1026", "wait 6");
+			"tap tile_1024", "tap tile_1027", "wait 1", "tap tile_1025", "tap tile_1026", "wait 6", "click ok_button", "wait 3", "show");
 		string save = File.ReadAllText(Path.Combine(run.DataPath, "p1"));
 		// Reaching level 04 and a quick round without a hint count; the shuffle costs "intuitive".
 		foreach (string name in new[] { "savior", "detective", "professional" })
 			Assert.Contains($"<achievement name=\"{name}\" reached=\"true\" />", save);
 		foreach (string name in new[] { "intuitive", "explorer", "independent" })
 			Assert.Contains($"<achievement name=\"{name}\" reached=\"false\" />", save);
+		// On the map the stars of the reached ones (brave, savior, detective, professional) are shown, the others hidden.
+		string map = part(output, "show");
+		Assert.Contains("scene: map", map);
+		for (int i = 0; i < 10; i++)
+			Assert.Matches($@"(?m)^  object stella{i} .*\){(new[] { 0, 1, 3, 6 }.Contains(i) ? "" : " hidden")}$", map);
 		Assert.DoesNotContain("EXCEPTION", output);
 	}
 }

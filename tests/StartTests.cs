@@ -10,7 +10,7 @@ public class StartTests
 		Assert.Contains("scene init", output);
 		Assert.Contains("scene splash", output);
 		Assert.Contains("scene: mainmenu", output);
-		Assert.Matches(@"playing (17_foggy_park|18_mansion_has_a_memory|19_dark_cemetery|20_house_on_the_island|21_keys_to_the_mysteries)", output);
+		Assert.Contains("playing 21_keys_to_the_mysteries", output);
 		Assert.DoesNotContain("EXCEPTION", output);
 	}
 }

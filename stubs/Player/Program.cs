@@ -90,8 +90,9 @@ public static class Program
 			case "slide":
 				var slider = go.GetComponent<Slider>();
 				var data = new PointerEventData();
+				float value = number(words[2]);
 				foreach (var h in go.GetComponents<IBeginDragHandler>()) h.OnBeginDrag(data);
-				slider.value = number(words[2]);
+				slider.value = value;
 				frame();
 				foreach (var h in go.GetComponents<IEndDragHandler>()) h.OnEndDrag(data);
 				break;
@@ -137,7 +138,7 @@ public static class Program
 		{
 			var last = Input.touches.Length > 0 ? Input.touches[0] : (Touch?)null;
 			var phase = !down ? TouchPhase.Ended : last == null || last.Value.phase == TouchPhase.Ended ? TouchPhase.Began : last.Value.position == at ? TouchPhase.Stationary : TouchPhase.Moved;
-			Input.touches = new[] { new Touch { position = at, deltaPosition = last == null ? Vector2.zero : at - last.Value.position, phase = phase, tapCount = 1 } };
+			Input.touches = new[] { new Touch { position = at, deltaPosition = last == null ? Vector2.zero : at - last.Value.position, phase = phase } };
 			frame();
 			if (!down) { Input.touches = new Touch[0]; frame(); }
 			return;
@@ -153,20 +154,20 @@ public static class Program
 		var a = new Vector2(Screen.width / 2f - 50, Screen.height / 2f);
 		var b = new Vector2(Screen.width / 2f + 50, Screen.height / 2f);
 		var step = new Vector2(dx, dy) / 5;
-		Input.touches = new[] { new Touch { fingerId = 0, position = a, phase = TouchPhase.Began }, new Touch { fingerId = 1, position = b, phase = TouchPhase.Began } };
+		Input.touches = new[] { new Touch { position = a, phase = TouchPhase.Began }, new Touch { position = b, phase = TouchPhase.Began } };
 		frame();
 		for (int i = 1; i <= 5; i++)
 		{
-			Input.touches = new[] { new Touch { fingerId = 0, position = a + step * i, deltaPosition = step, phase = TouchPhase.Moved }, new Touch { fingerId = 1, position = b + step * i, deltaPosition = step, phase = TouchPhase.Moved } };
+			Input.touches = new[] { new Touch { position = a + step * i, deltaPosition = step, phase = TouchPhase.Moved }, new Touch { position = b + step * i, deltaPosition = step, phase = TouchPhase.Moved } };
 			frame();
 		}
-		Input.touches = new[] { new Touch { fingerId = 0, position = a + step * 5, phase = TouchPhase.Ended }, new Touch { fingerId = 1, position = b + step * 5, phase = TouchPhase.Ended } };
+		Input.touches = new[] { new Touch { position = a + step * 5, phase = TouchPhase.Ended }, new Touch { position = b + step * 5, phase = TouchPhase.Ended } };
 		frame();
 		Input.touches = new Touch[0];
 		frame();
 	}
 
-	/// <summary>Prints the scene, where its camera looks, its texts, buttons, pickable objects and what is playing, at what volume.</summary>
+	/// <summary>Prints the scene, where its camera looks, its texts, pictures, buttons, pickable objects (hidden where their renderer is off), the cursor and what is playing, at what volume.</summary>
 	private static void show()
 	{
 		Console.WriteLine("scene: " + Engine.ActiveScene);
@@ -175,13 +176,18 @@ public static class Program
 		var live = Engine.liveObjects().Where(g => g.activeInHierarchy).ToList();
 		foreach (var text in live.SelectMany(g => g.GetComponents<Text>()).Where(t => t.enabled && t.text != ""))
 			Console.WriteLine("  text " + path(text.gameObject) + ": " + text.text.Replace("\n", " / "));
+		foreach (var image in live.SelectMany(g => g.GetComponents<Image>()).Where(i => i.enabled && i.sprite != null && i.color.a > 0))
+			Console.WriteLine("  image " + path(image.gameObject) + ": " + image.sprite.name);
 		foreach (var button in live.SelectMany(g => g.GetComponents<Button>()).Where(pressable))
 			Console.WriteLine("  button " + path(button.gameObject));
 		foreach (var collider in live.SelectMany(g => g.GetComponents<Collider2D>()).Where(c => c.enabled))
 		{
 			var sprite = collider.GetComponent<SpriteRenderer>();
-			Console.WriteLine("  object " + collider.name + (sprite == null ? "" : " " + sprite.sprite?.name + " " + sprite.color));
+			Console.WriteLine("  object " + collider.name + (sprite == null ? "" : " " + sprite.sprite?.name + " " + sprite.color + (sprite.enabled ? "" : " hidden")));
 		}
+		// The system's cursor, or the game's own: the Image "cursor" that CursorScript moves with the mouse.
+		var cursor = find("cursor")?.GetComponent<Image>();
+		Console.WriteLine("  cursor " + (Cursor.visible ? "system" : cursor != null && cursor.enabled ? "game" : "none"));
 		foreach (var audio in live.SelectMany(g => g.GetComponents<AudioSource>()).Where(a => a.isPlaying))
 			Console.WriteLine("  playing " + audio.clip.name + " " + audio.volume.ToString("0.##", CultureInfo.InvariantCulture));
 	}

@@ -104,19 +104,18 @@ namespace UnityEngine
 	{
 		public Rect rect { get; private set; }
 		public Vector2 pivot { get; private set; }
-		public float pixelsPerUnit { get; private set; } = 100;
+		private const float PixelsPerUnit = 100;
 
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100);
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) =>
-			new Sprite { rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit, name = texture?.name ?? "" };
+		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) =>
+			new Sprite { rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), name = texture?.name ?? "" };
 
-		/// <summary>In units: pixels / pixelsPerUnit, around the pivot.</summary>
+		/// <summary>In units: pixels / PixelsPerUnit, around the pivot.</summary>
 		public Bounds bounds
 		{
 			get
 			{
-				var size = new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0);
-				var center = new Vector3((rect.width / 2 - pivot.x) / pixelsPerUnit, (rect.height / 2 - pivot.y) / pixelsPerUnit, 0);
+				var size = new Vector3(rect.width / PixelsPerUnit, rect.height / PixelsPerUnit, 0);
+				var center = new Vector3((rect.width / 2 - pivot.x) / PixelsPerUnit, (rect.height / 2 - pivot.y) / PixelsPerUnit, 0);
 				return new Bounds(center, size);
 			}
 		}

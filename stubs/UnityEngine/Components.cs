@@ -163,10 +163,9 @@ namespace UnityEngine
 
 	public class ParticleSystem : Component
 	{
-		public bool isPlaying { get; private set; } = true;
 		public MainModule main => new MainModule { duration = 1 };
-		public void Play() => isPlaying = true;
-		public void Stop() => isPlaying = false;
+		public void Play() { }
+		public void Stop() { }
 		public struct MainModule { public float duration; }
 	}
 

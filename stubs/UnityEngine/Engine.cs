@@ -70,9 +70,7 @@ namespace UnityEngine
 			if (m == null) return null;
 			try
 			{
-				var result = m.Invoke(c, m.GetParameters().Length == 0 ? null : new[] { arg });
-				if (result is IEnumerator routine && c is MonoBehaviour mb && (name == "Start" || name == "Awake")) startCoroutine(mb, routine);
-				return result;
+				return m.Invoke(c, m.GetParameters().Length == 0 ? null : new[] { arg });
 			}
 			catch (TargetInvocationException e)
 			{
@@ -274,7 +272,7 @@ namespace UnityEngine
 				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
 					if (f.IsInitOnly || typeof(Events.UnityEventBase).IsAssignableFrom(f.FieldType) || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
-					if (!engine && !f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
+					if (!engine && !f.IsPublic) continue;
 					object value = f.GetValue(from);
 					if (value is Object o) value = map.TryGetValue(o, out var m) ? m : o;
 					else if (value is IList list && f.FieldType.IsGenericType) { var l = (IList)Activator.CreateInstance(f.FieldType); foreach (var x in list) l.Add(x is Object xo && map.TryGetValue(xo, out var xm) ? xm : x); value = l; }
@@ -370,7 +368,6 @@ namespace UnityEngine
 	{
 		public static float deltaTime { get; internal set; } = 1f / 30f;
 		public static float time { get; private set; }
-		public static int frameCount { get; private set; }
-		internal static void advance() { time += deltaTime; frameCount++; }
+		internal static void advance() => time += deltaTime;
 	}
 }

@@ -72,11 +72,11 @@ namespace UnityEngine
 		public float x, y, width, height;
 		public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
 		public void Set(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
-		public float xMin { get => x; set { width += x - value; x = value; } }
-		public float yMin { get => y; set { height += y - value; y = value; } }
-		public float xMax { get => x + width; set => width = value - x; }
-		public float yMax { get => y + height; set => height = value - y; }
-		public Vector2 size { get => new Vector2(width, height); set { width = value.x; height = value.y; } }
+		public float xMin => x;
+		public float yMin => y;
+		public float xMax => x + width;
+		public float yMax => y + height;
+		public Vector2 size => new Vector2(width, height);
 		public override string ToString() => string.Format("(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height);
 	}
 
@@ -84,7 +84,7 @@ namespace UnityEngine
 	{
 		public Vector3 center, extents;
 		public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size * 0.5f; }
-		public Vector3 size { get => extents * 2; set => extents = value * 0.5f; }
+		public Vector3 size => extents * 2;
 		public Vector3 min => center - extents;
 	}
 
@@ -133,7 +133,6 @@ namespace UnityEngine
 				float ez = Mathf.Atan2(2 * (w * z + x * y), 1 - 2 * (x * x + z * z)) * Mathf.Rad2Deg;
 				return new Vector3(Mathf.Repeat(ex, 360), Mathf.Repeat(ey, 360), Mathf.Repeat(ez, 360));
 			}
-			set => this = Euler(value);
 		}
 
 		public static Quaternion operator *(Quaternion a, Quaternion b) => new Quaternion(
@@ -231,7 +230,6 @@ namespace UnityEngine
 		public static float Clamp01(float v) => Clamp(v, 0, 1);
 		public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
 		public static float Repeat(float t, float length) => Clamp(t - (float)Math.Floor(t / length) * length, 0, length);
-		public static int RoundToInt(float f) => (int)Math.Round(f, MidpointRounding.ToEven);
 	}
 
 	public static class Random

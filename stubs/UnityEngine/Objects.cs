@@ -8,8 +8,6 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-	[AttributeUsage(AttributeTargets.Field)] public class SerializeField : Attribute { }
-
 	public class Object
 	{
 		private static int sNextId = 1;
@@ -91,13 +89,12 @@ namespace UnityEngine
 		public Component GetComponent(Type type) => mComponents.FirstOrDefault(c => !c.mDestroyed && type.IsInstanceOfType(c));
 		public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
 		public T[] GetComponents<T>() => mComponents.Where(c => !c.mDestroyed).OfType<T>().ToArray();
-		public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
-		public T[] GetComponentsInChildren<T>(bool includeInactive)
+		public T[] GetComponentsInChildren<T>()
 		{
 			var list = new List<T>();
 			void walk(Transform t)
 			{
-				if (!includeInactive && !t.gameObject.mActive) return;
+				if (!t.gameObject.mActive) return;
 				list.AddRange(t.gameObject.GetComponents<T>());
 				foreach (var child in t.mChildren.ToList()) walk(child);
 			}
@@ -105,22 +102,8 @@ namespace UnityEngine
 			return list.ToArray();
 		}
 
-		/// <summary>Finds an active object by name, or by a path of names from a root.</summary>
-		public static GameObject Find(string name)
-		{
-			if (name.Contains('/'))
-			{
-				var parts = name.Trim('/').Split('/');
-				foreach (var root in Engine.liveObjects().Where(g => g.transform.parent == null && g.name == parts[0] && g.activeInHierarchy))
-				{
-					var t = root.transform.Find(string.Join("/", parts.Skip(1)));
-					if (parts.Length == 1) return root;
-					if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
-				}
-				return null;
-			}
-			return Engine.liveObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
-		}
+		/// <summary>Finds an active object by name.</summary>
+		public static GameObject Find(string name) => Engine.liveObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
 	}
 
 	public class Component : Object
@@ -195,17 +178,8 @@ namespace UnityEngine
 			if (parent != null && parent.gameObject.mKeep) gameObject.mKeep = false;
 		}
 
-		/// <summary>Finds a child by name, or by a path of names below this one.</summary>
-		public Transform Find(string path)
-		{
-			Transform t = this;
-			foreach (var part in path.Split('/'))
-			{
-				t = t.mChildren.FirstOrDefault(c => c.gameObject.name == part && !c.gameObject.mDestroyed);
-				if (t == null) return null;
-			}
-			return t;
-		}
+		/// <summary>Finds a child by name.</summary>
+		public Transform Find(string name) => mChildren.FirstOrDefault(c => c.gameObject.name == name && !c.gameObject.mDestroyed);
 
 		public Vector3 localPosition { get => mLocalPosition; set => mLocalPosition = value; }
 		public Vector3 localScale { get => mLocalScale; set => mLocalScale = value; }

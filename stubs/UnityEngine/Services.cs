@@ -92,11 +92,9 @@ namespace UnityEngine
 
 	public struct Touch
 	{
-		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
 		public Vector2 deltaPosition { get; set; }
 		public TouchPhase phase { get; set; }
-		public int tapCount { get; set; }
 	}
 
 	/// <summary>The user's input, set by the stand-in player before each frame.</summary>

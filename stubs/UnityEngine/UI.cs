@@ -80,7 +80,7 @@ namespace UnityEngine.UI
 	public class Selectable : UIBehaviour
 	{
 		public bool interactable { get; set; } = true;
-		public Image image { get => GetComponent<Image>(); set { } }
+		public Image image => GetComponent<Image>();
 	}
 
 	public class Button : Selectable
@@ -93,17 +93,13 @@ namespace UnityEngine.UI
 	{
 		public class SliderEvent : UnityEvent<float> { }
 		private float mValue;
-		public float minValue { get; set; } = 0;
-		public float maxValue { get; set; } = 1;
-		public bool wholeNumbers { get; set; }
 		public SliderEvent onValueChanged { get; set; } = new SliderEvent();
 		public float value
 		{
 			get => mValue;
 			set
 			{
-				float v = Mathf.Clamp(value, minValue, maxValue);
-				if (wholeNumbers) v = Mathf.RoundToInt(v);
+				float v = Mathf.Clamp01(value);
 				if (v == mValue) return;
 				mValue = v;
 				onValueChanged.Invoke(v);
