@@ -86,11 +86,11 @@ public class BuildSettings
 				if (languageNode.Name == "language" && languageNode.Attributes["name"] != null)
 				{
 					var lang = languageNode.Attributes["name"].Value;
-					// hasLanguage checks the Languages array, which still holds only the default,
-					// so duplicates among later language entries are all added.
+					// Languages is refreshed after each addition, so hasLanguage sees every entry so far.
 					if (!hasLanguage(lang))
 					{
 						languageList.Add(lang);
+						Languages = languageList.ToArray();
 					}
 				}
 			}

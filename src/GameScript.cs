@@ -303,7 +303,12 @@ public class GameScript : MonoBehaviour {
         XmlDocument document = new XmlDocument();
         // A null resolver stops the document from fetching external entities or DTDs.
         document.XmlResolver = null;
-        document.LoadXml(xmlString);
+        // A truncated or malformed file counts as no save, so a new game starts.
+        try {
+            document.LoadXml(xmlString);
+        } catch (XmlException) {
+            return false;
+        }
 
         XmlNode gamenode = document.SelectSingleNode("game");
         if (gamenode == null) {

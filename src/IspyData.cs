@@ -94,8 +94,8 @@ public class IspyData
 	{
 		Objects.Clear();
 
-		// Mode, name, px, py and rot are required; a missing one throws, and float.Parse uses the
-		// current culture.
+		// Mode, name, px, py and rot are required; a missing one throws. Numbers are read as
+		// saveToXml writes them, in any culture.
 		string modeValue = xmlNode.Attributes["mode"].Value;
 		GameMode = Layout.str2mode(modeValue);
 
@@ -105,9 +105,8 @@ public class IspyData
 			if (objNode.Name == "obj")
 			{
 				string name = objNode.Attributes["name"].Value;
-				Vector2 position = new Vector2(float.Parse(objNode.Attributes["px"].Value), float.Parse(objNode.Attributes["py"].Value));
-				float rotation = float.Parse(objNode.Attributes["rot"].Value);
-				rotation = 0f;
+				Vector2 position = new Vector2(XmlConvert.ToSingle(objNode.Attributes["px"].Value), XmlConvert.ToSingle(objNode.Attributes["py"].Value));
+				float rotation = XmlConvert.ToSingle(objNode.Attributes["rot"].Value);
 				Objects.Add(new ObjectData(name, position, rotation));
 			}
 		}

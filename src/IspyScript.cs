@@ -933,9 +933,6 @@ public class IspyScript: MonoBehaviour
         frameSizes.x /= unkScale.x;
         frameSizes.y /= unkScale.y;
         frameSizes.z /= unkScale.z;
-        frameSizes.x /= unkScale.x;
-        frameSizes.y /= unkScale.y;
-        frameSizes.z /= unkScale.z;
         SpriteRenderer spriteRendPlane = transform.Find("plane").GetComponent<SpriteRenderer>();
         Vector3 planeSizes = spriteRendPlane.bounds.size;
         planeSizes.x /= unkScale.x;
@@ -1190,8 +1187,8 @@ public class IspyScript: MonoBehaviour
         foreach (ParticleSystem particleSystem in particleSystems)
         {
             particleSystem.Stop();
-            // Stops emission, then removes the component after 1 s so live particles can fade.
-            Destroy(particleSystem, 1f);
+            // Stops emission, then removes its object after 1 s so live particles can fade.
+            Destroy(particleSystem.gameObject, 1f);
         }
     }
 

@@ -105,6 +105,7 @@ public class Layout
 					if (pair.Value.FaceId == 0)
 						pair.Value.FaceId = rnd;
 				Tile tileA, tileB;
+				updateTouchableTiles();
 				bool final = getRandomPair(out tileA, out tileB);
 				return final;
 			}
@@ -219,9 +220,11 @@ public class Layout
 				tile.Layer--;
 			}
 		}
+		// The layer goes as a whole, so its tiles leave without removeTile dropping it once more.
 		foreach (Tile tile in tiles)
 		{
-			removeTile(tile);
+			mTileMap.Remove(tile.TileId);
+			Tiles.Remove(tile);
 		}
 		Layers.RemoveAt(layer);
 	}

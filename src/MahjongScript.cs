@@ -1078,7 +1078,7 @@ public class MahjongScript : MonoBehaviour
         if (particles != null)
         {
             particles.Stop();
-            Destroy(particles, 1f);
+            Destroy(particles.gameObject, 1f);
         }
     }
 
@@ -1120,7 +1120,7 @@ public class MahjongScript : MonoBehaviour
         magic.Play();
         magic.GetComponent<ParticleSystemRenderer>().sortingOrder = 1001;
 
-        Destroy(magic, 3.75f);
+        Destroy(magicGo, 3.75f);
 
         // Callers wait this long before advancing, matching the particle lifetime set above.
         return 3.75f;

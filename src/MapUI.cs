@@ -64,10 +64,10 @@ public class MapUI : MonoBehaviour
   public void showInstructions()
   {
     string Key = "instructions.map";
-    showFader();
     if(mCurrentWindow != null) {
       mCurrentWindow.hide(false);
     } // if
+    showFader();
     InstructionsWindow InstructionsWindow = new InstructionsWindow();
     InstructionsWindow.TextData = GameScript.Localization.getString(Key);
     InstructionsWindow.show();
@@ -78,10 +78,10 @@ public class MapUI : MonoBehaviour
 
   public void showDifficulty()
   {
-    showFader();
     if(mCurrentWindow != null) {
       mCurrentWindow.hide(false);
     } // if
+    showFader();
     DifficultyWindow DifficultyWindow = new DifficultyWindow();
     DifficultyWindow.show();
     DifficultyWindow.OnHide += onHide;

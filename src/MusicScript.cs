@@ -66,13 +66,14 @@ public class MusicScript : MonoBehaviour
   public void selectGroup(string group, string customTrack = "")
   {
     // Choosing a group always cancels a fade-out, even when the group is already playing.
+    bool WasMuffling = Muffling;
     Muffling = false;
     if(MuffleDownCoroutine != null) {
       StopCoroutine(MuffleDownCoroutine);
       MuffleDownCoroutine = null;
     } // if
-    // Reselecting the playing group leaves its track running.
-    if(CurrentGroup == group) return;
+    // Reselecting the playing group leaves its track running; after a fade-out the group starts anew.
+    if(CurrentGroup == group && !WasMuffling) return;
     if(!Tracks.ContainsKey(group)) return;
     CurrentGroup = group;
     CurrentTrack = -1;

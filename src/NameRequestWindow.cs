@@ -84,7 +84,9 @@ public class NameRequestWindow : UIWindow
 
   private void handleOkClick()
   {
-    // OK does nothing while an error is shown, so only an accepted name closes the window.
+    // The field is checked again, as the name may not have been edited; OK does nothing while an
+    // error is shown, so only an accepted name closes the window.
+    handleEndEdit(InputField.text);
     if(ErrorEnabled) return;
     hide(true);
   }

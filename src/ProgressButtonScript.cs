@@ -88,6 +88,7 @@ public class ProgressButtonScript : MonoBehaviour
             if (this.mProgressState == ProgressState.Disabled)
             {
                 this.Progress = 0;
+                checkInitialized();
                 this.Button.interactable = false;
             }
             else if (this.mProgressState == ProgressState.InProgress)

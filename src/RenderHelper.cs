@@ -51,9 +51,9 @@ public class RenderHelper
 			resList.Add(resolution);
 		}
 
-		// With one candidate or none, the display's native size is used even if it fails isGood.
+		// With no candidate, the display's native size is used even if it fails isGood.
 		// Native size takes no refresh rate from the list.
-		if (resList.Count <= 1) return max;
+		if (resList.Count == 0) return max;
 
 		resList.Sort((a, b) =>
 		{

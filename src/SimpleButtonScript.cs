@@ -66,7 +66,10 @@ public class SimpleButtonScript : MonoBehaviour
         // A hidden button also becomes non-interactive so it cannot be clicked invisibly.
         btn.interactable = visible;
         btn.image.enabled = visible;
-        this.Text.enabled = visible;
+        if (this.Text != null)
+        {
+            this.Text.enabled = visible;
+        }
         this.FrameImage.enabled = visible;
     }
 
@@ -91,7 +94,10 @@ public class SimpleButtonScript : MonoBehaviour
         // Only the alpha changes; each part keeps its tint.
         Image.color = new Color(Image.color.r, Image.color.g, Image.color.b, alpha);
         FrameImage.color = new Color(FrameImage.color.r, FrameImage.color.g, FrameImage.color.b, alpha);
-        Text.color = new Color(Text.color.r, Text.color.g, Text.color.b, alpha);
+        if (Text != null)
+        {
+            Text.color = new Color(Text.color.r, Text.color.g, Text.color.b, alpha);
+        }
     }
 
     void onClick()

@@ -169,11 +169,11 @@ public class MahjongUI : MonoBehaviour
     /// </summary>
     public void showLevelComplete()
     {
-        showFader();
         if (mCurrentWindow != null)
         {
             mCurrentWindow.hide(false);
         }
+        showFader();
         LevelCompleteWindow window = new LevelCompleteWindow();
         window.TextData = MahjongScript.GameScript.Localization.getString("levelcomplete");
         window.show();
@@ -184,11 +184,11 @@ public class MahjongUI : MonoBehaviour
 
     private void showInstructions(string key)
     {
-        showFader();
         if (mCurrentWindow != null)
         {
             mCurrentWindow.hide(false);
         }
+        showFader();
         InstructionsWindow window = new InstructionsWindow();
         window.TextData = MahjongScript.GameScript.Localization.getString(key);
         window.show();
@@ -213,11 +213,11 @@ public class MahjongUI : MonoBehaviour
 
     public void showOptions()
     {
-        showFader();
         if (mCurrentWindow != null)
         {
             mCurrentWindow.hide(false);
         }
+        showFader();
         OptionsWindow window = new OptionsWindow(true);
         window.show();
         window.OnHide += new UIWindow.FuncOnHide(onHide);

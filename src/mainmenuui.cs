@@ -66,11 +66,11 @@ public class MainMenuUI : MonoBehaviour
 
     public void showLanguageWindow()
     {
-        showFader(true);
         if (mCurrentWindow != null)
         {
             mCurrentWindow.hide(false);
         }
+        showFader(true);
         LanguageWindow window = new LanguageWindow();
         window.show();
         window.OnHide += new UIWindow.FuncOnHide(onHide);
@@ -83,11 +83,11 @@ public class MainMenuUI : MonoBehaviour
     /// </summary>
     public void showAlertQuit()
     {
-        showFader(true);
         if (mCurrentWindow != null)
         {
             mCurrentWindow.hide(false);
         }
+        showFader(true);
         AlertQuitWindow window = new AlertQuitWindow();
         window.show();
         window.OnHide += new UIWindow.FuncOnHide(onHide);
@@ -97,11 +97,11 @@ public class MainMenuUI : MonoBehaviour
 
     public void showDifficulty()
     {
-        showFader(true);
         if (mCurrentWindow != null)
         {
             mCurrentWindow.hide(false);
         }
+        showFader(true);
         DifficultyWindow window = new DifficultyWindow();
         window.show();
         window.OnHide += new UIWindow.FuncOnHide(onHide);
@@ -111,11 +111,11 @@ public class MainMenuUI : MonoBehaviour
 
     public void showMoreGames()
     {
-        showFader(true);
         if (mCurrentWindow != null)
         {
             mCurrentWindow.hide(false);
         }
+        showFader(true);
         MoreGamesWindow window = new MoreGamesWindow();
         window.show();
         window.OnHide += new UIWindow.FuncOnHide(onHide);
@@ -126,11 +126,11 @@ public class MainMenuUI : MonoBehaviour
 
     public void showOptions()
     {
-        showFader(true);
         if (mCurrentWindow != null)
         {
             mCurrentWindow.hide(false);
         }
+        showFader(true);
         OptionsWindow window = new OptionsWindow(false);
         window.show();
         window.OnHide += new UIWindow.FuncOnHide(onHide);
@@ -140,11 +140,11 @@ public class MainMenuUI : MonoBehaviour
 
     public void showProfileSelectWindow()
     {
-        showFader(true);
         if (mCurrentWindow != null)
         {
             mCurrentWindow.hide(false);
         }
+        showFader(true);
         ProfileSelectWindow window = new ProfileSelectWindow();
         window.show();
         window.OnHide += new UIWindow.FuncOnHide(onHide);
@@ -154,13 +154,13 @@ public class MainMenuUI : MonoBehaviour
 
     public void showNameRequestWindow()
     {
-        // No fader click handler: the name window cannot be dismissed by clicking outside, so a
-        // profile name is always requested.
-        showFader(false);
         if (mCurrentWindow != null)
         {
             mCurrentWindow.hide(false);
         }
+        // No fader click handler: the name window cannot be dismissed by clicking outside, so a
+        // profile name is always requested.
+        showFader(false);
         // Offers a free default name from the profile manager.
         NameRequestWindow window = new NameRequestWindow(GameScript.ProfileMgr.getFreePlayerName());
         window.show();

@@ -1,6 +1,8 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Xml;
 using Xunit;
 
 public class IspyTests
@@ -103,6 +105,8 @@ public class IspyTests
 	{
 		using var run = new PlayerRun();
 		prepare(run, "pairs_normal", "apple1", "apple2", "ball1", "ball2");
+		string saved = Path.Combine(run.DataPath, "p1");
+		File.WriteAllText(saved, File.ReadAllText(saved).Replace("py=\"-2\" rot=\"0\"", "py=\"-2\" rot=\"30\""));
 		string output = run.Play(Resume.Concat(new[] { "drag apple1 100 100", "drag ball2 -100 -100", "show",
 			"click menu_button", "wait 1", "click mainmenu_button", "wait 2" }).ToArray());
 		string dragged = MahjongTests.part(output, "drag apple1", "click menu_button");
@@ -111,9 +115,23 @@ public class IspyTests
 		// The field is the picture inset by 0.4: 14 by 8 units less 0.8.
 		string save = File.ReadAllText(Path.Combine(run.DataPath, "p1"));
 		Assert.Contains("<obj name=\"apple1\" px=\"6.6\" py=\"3.6\"", save);
-		Assert.Contains("<obj name=\"apple2\" px=\"-3\" py=\"-2\"", save);
+		// An object keeps the turn it was saved with.
+		Assert.Contains("<obj name=\"apple2\" px=\"-3\" py=\"-2\" rot=\"30\"", save);
 		Assert.Contains("<obj name=\"ball2\" px=\"-6.6\" py=\"-3.6\"", save);
 		Assert.DoesNotContain("EXCEPTION", output);
+	}
+
+	[Fact]
+	public void SavedObjectsLoadTheSameInACultureThatWritesADecimalComma()
+	{
+		var document = new XmlDocument();
+		document.LoadXml("<ispydata mode=\"pairs_normal\"><obj name=\"apple1\" px=\"6.6\" py=\"-3.5\" rot=\"12.5\"/></ispydata>");
+		var data = new IspyData();
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		try { Assert.True(data.loadFromXml(document.DocumentElement)); }
+		finally { CultureInfo.CurrentCulture = culture; }
+		Assert.Equal((6.6f, -3.5f, 12.5f), (data.Objects[0].Position.x, data.Objects[0].Position.y, data.Objects[0].Rotation));
 	}
 
 	[Fact]

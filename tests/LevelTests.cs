@@ -73,6 +73,11 @@ public class LevelTests
 
 		// a layer past the top becomes the one next above it
 		Assert.Equal(1, layout.addTile(5, new Vector2Int(0, 0)).Layer);
+
+		// the top layer goes with its tile, and only that layer
+		layout.removeLayer(1);
+		Assert.Single(layout.Layers);
+		Assert.Empty(layout.Tiles);
 	}
 
 	[Fact]
@@ -92,6 +97,10 @@ public class LevelTests
 
 		// a tile right under another can never be freed with a partner
 		Assert.False(layoutOf((0, 0, 0), (1, 0, 0)).calcFaceIds());
+		// two such left over, yet the free pair of the whole layout counts
+		var stuck = new Layout();
+		foreach (var (layer, x) in new[] { (0, 0), (1, 0), (2, 0), (0, 10) }) stuck.addTile(layer, new Vector2Int(x, 0));
+		Assert.True(stuck.calcFaceIds());
 	}
 
 	[Fact]

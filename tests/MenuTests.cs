@@ -32,7 +32,7 @@ public class MenuTests
 			"click create_button", "wait 1", "type InputField Cid", "click ok_button", "wait 1",
 			"click create_button", "wait 1", "type InputField Dan", "click ok_button", "wait 1",
 			"click create_button", "wait 1", "type InputField Eve", "click ok_button", "wait 1", "show",
-			"click create_button", "click ui_fader", "wait 1", "show");
+			"click create_button", "click ui_fader", "wait 1", "show", "click profile_button", "wait 1", "click options_button", "wait 1", "show");
 		string[] shows = output.Split("> show");
 		// A taken name is refused.
 		Assert.Contains("error: A profile with this name already exists.", shows[1]);
@@ -52,6 +52,9 @@ public class MenuTests
 		Assert.Contains("> click create_button\ncannot click create_button", shows[7]);
 		Assert.Contains("profile_title_button/text: Eve\n", shows[8]);
 		Assert.DoesNotContain("dialog_profileselect_pref", shows[8]);
+		// A window opened over another takes its place, dimmed behind.
+		Assert.Contains("button Canvas/ui_fader\n", shows[9]);
+		Assert.DoesNotContain("dialog_profileselect_pref", shows[9]);
 		Assert.DoesNotContain("EXCEPTION", output);
 	}
 

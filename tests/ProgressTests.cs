@@ -24,5 +24,12 @@ public class ProgressTests
 		Assert.Equal(10, Regex.Matches(shown, "object tile_").Count);
 		Assert.DoesNotContain("dialog_pref", shown);
 		Assert.DoesNotContain("EXCEPTION", first + second);
+
+		// A save cut short is no save: a new game starts and is saved.
+		File.WriteAllText(Path.Combine(run.DataPath, "p1"), save.Substring(0, save.Length / 2));
+		string third = run.Play("wait 2");
+		Assert.Contains("STARTING NEW GAME...", third);
+		Assert.DoesNotContain("EXCEPTION", third);
+		Assert.Contains("<game state=\"dialogbefore\">", File.ReadAllText(Path.Combine(run.DataPath, "p1")));
 	}
 }

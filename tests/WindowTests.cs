@@ -85,6 +85,16 @@ public class WindowTests
 		Assert.True(fadeOut.Finished);
 		Assert.False(a.activeSelf);
 		Assert.Equal(new proc.Processable[] { move, other }, processor.Processables);
+		// So does a fade-out that destroys, and a move shows the sprite that fades in with it in full.
+		var c = new GameObject("c");
+		var vanish = new proc.AppearLerp(c, false, true);
+		var glide = new proc.PointLerp(c, Vector2.zero, Vector2.one, 1f, true) { AppearAlpha = c.AddComponent<SpriteRenderer>() };
+		processor.add(vanish);
+		processor.add(glide);
+		processor.instant(glide);
+		Assert.Equal(1f, c.GetComponent<SpriteRenderer>().color.a);
+		processor.instant(vanish);
+		Assert.Equal(new proc.Processable[] { move, other }, processor.Processables);
 
 		// Finished ones are dropped as they end: a fade takes five updates.
 		for (int i = 0; i < 4; i++) processor.update(0.1f);

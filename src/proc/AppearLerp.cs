@@ -78,7 +78,10 @@ namespace proc
 			mProgress = 1;
 			mFinished = true;
 			onFinish();
-			updateObject();
+			if (mObject != null)
+			{
+				updateObject();
+			}
 		}
 		
 		private void onFinish()

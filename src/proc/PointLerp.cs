@@ -76,6 +76,7 @@ namespace proc
 				mProgress = 1;
 				mAnimState = AnimState.Finished;
 				updatePosition();
+				updateAlpha();
 			}
 		}
 		
