@@ -353,8 +353,8 @@ public class IspyScript: MonoBehaviour
         if (CapturedObject.Key == null) return;
         if (!DragEnabled)
         {
-            float dragThreashold = 0.1f;
-            if (!DragEnabled && Mathf.Abs(WorldPositionOnTouchDown.x - worldPosition.x) >= dragThreashold || Mathf.Abs(WorldPositionOnTouchDown.y - worldPosition.y) >= dragThreashold)
+            float dragThreshold = 0.1f;
+            if (!DragEnabled && Mathf.Abs(WorldPositionOnTouchDown.x - worldPosition.x) >= dragThreshold || Mathf.Abs(WorldPositionOnTouchDown.y - worldPosition.y) >= dragThreshold)
             {
                 DragEnabled = true;
                 // Records the start position once, when the drag begins.
@@ -1016,13 +1016,13 @@ public class IspyScript: MonoBehaviour
         SpriteRenderer planeSpriteRenderer = transform.Find("plane").GetComponent<SpriteRenderer>();
         int sortingOrder = planeSpriteRenderer.sortingOrder + 800;
 
-        float scatterIntarval = 0.5f;
+        float scatterInterval = 0.5f;
 
         Vector2 halfScale = new Vector2(CHANGEICONDURATION, CHANGEICONDURATION);
         // Samples a square grid at 0.5 spacing, half-size CHANGEICONDURATION, around the object.
         // With 10 that is 40 x 40 points. A particle is placed only where the point falls inside
         // the object's collider.
-        Vector2Int scatters = new Vector2Int((int)(halfScale.x * 2 / scatterIntarval), (int)(halfScale.y * 2 / scatterIntarval));
+        Vector2Int scatters = new Vector2Int((int)(halfScale.x * 2 / scatterInterval), (int)(halfScale.y * 2 / scatterInterval));
 
         Vector2 firstScatterPosition = new Vector2(obj.transform.position.x, obj.transform.position.y) - halfScale;
 
@@ -1032,7 +1032,7 @@ public class IspyScript: MonoBehaviour
         {
             for (int x = 0; x < scatters.x; x++)
             {
-                Vector2 pos = new Vector2(firstScatterPosition.x + scatterIntarval * x, firstScatterPosition.y + scatterIntarval * y);
+                Vector2 pos = new Vector2(firstScatterPosition.x + scatterInterval * x, firstScatterPosition.y + scatterInterval * y);
                 if (!targetCollider.OverlapPoint(pos)) continue;
 
                 GameObject particleObject = (GameObject)Instantiate(HintParticlesPref);

@@ -70,30 +70,30 @@ public class Layout
 			Tile clearTile = clearLayout.addTile(tile.Layer, tile.Position);
 			tileCorr.Add(clearTile.TileId, tile);
 		}
-		List<Tile> touchbale = new List<Tile>();
+		List<Tile> touchable = new List<Tile>();
 		int divisor = Tiles.Count;
 		while (divisor > 1)
 		{
-			touchbale.Clear();
+			touchable.Clear();
 			clearLayout.updateTouchableTiles();
 			foreach (Tile tile in clearLayout.Tiles)
 				if (tile.Touchable)
-					touchbale.Add(tile);
+					touchable.Add(tile);
 			int divisorOld = divisor;
-			while (touchbale.Count >= 2)
+			while (touchable.Count >= 2)
 			{
 				// Index 0 is always one half of the pair, so the partner is drawn from 1 upward;
 				// with exactly two tiles it is index 1.
-				int id = touchbale.Count > 2 ? Random.Range(1, touchbale.Count) : touchbale.Count - 1;
+				int id = touchable.Count > 2 ? Random.Range(1, touchable.Count) : touchable.Count - 1;
 				// Face ids range from 1 to 20; 0 means not yet assigned.
 				int rnd = Random.Range(1, 21);
-				tileCorr[touchbale[0].TileId].FaceId = rnd;
-				clearLayout.removeTile(touchbale[0]);
-				tileCorr[touchbale[id].TileId].FaceId = rnd;
-				clearLayout.removeTile(touchbale[id]);
+				tileCorr[touchable[0].TileId].FaceId = rnd;
+				clearLayout.removeTile(touchable[0]);
+				tileCorr[touchable[id].TileId].FaceId = rnd;
+				clearLayout.removeTile(touchable[id]);
 				// Remove the higher index first so index 0 still points at the same tile.
-				touchbale.RemoveAt(id);
-				touchbale.RemoveAt(0);
+				touchable.RemoveAt(id);
+				touchable.RemoveAt(0);
 				divisor -= 2;
 			}
 			// No pair could be removed this round, so the rest share one face and the check

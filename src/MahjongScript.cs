@@ -346,7 +346,7 @@ public class MahjongScript : MonoBehaviour
             SpriteRenderer tileSpriteRenderer = tileGObject.GetComponent<SpriteRenderer>();
             // Only the focused tile gets the full-white color. In hard mode, touchable and
             // untouchable tiles share one gray, so free tiles cannot be told apart by color.
-            tileSpriteRenderer.color = tile.Touchable ? (tile == FocusedTile ? ColorSelected : TauchableColor) : UntauchableColor;
+            tileSpriteRenderer.color = tile.Touchable ? (tile == FocusedTile ? ColorSelected : TouchableColor) : UntouchableColor;
         }
     }
 
@@ -641,7 +641,7 @@ public class MahjongScript : MonoBehaviour
 
                 if (GameScript.Level.CurrentLayout.Tiles.Count == 0)
                 {
-					StartCoroutine (finishMajhongCoroutine());
+					StartCoroutine (finishMahjongCoroutine());
                 }
                 else if(GameScript.Level.CurrentLayout.Tiles.Count % SAVESTEPS == 10)
                 {
@@ -733,7 +733,7 @@ public class MahjongScript : MonoBehaviour
         doGameStep(true);
     }
 
-    IEnumerator finishMajhongCoroutine()
+    IEnumerator finishMahjongCoroutine()
     {
         float duration = showMagic(false);
         
@@ -1155,6 +1155,6 @@ public class MahjongScript : MonoBehaviour
         }
     }
 
-    Color UntauchableColor { get { return GameScript.HardMode ? ColorHard : ColorUntouchable; } }
-    Color TauchableColor { get { return GameScript.HardMode ? ColorHard : ColorTouchable; } }
+    Color UntouchableColor { get { return GameScript.HardMode ? ColorHard : ColorUntouchable; } }
+    Color TouchableColor { get { return GameScript.HardMode ? ColorHard : ColorTouchable; } }
 }

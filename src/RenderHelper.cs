@@ -6,8 +6,8 @@ public class RenderHelper
 	/// <summary>
 	/// Accepted aspect range runs from 4:3 (1.333) to 16:9 (1.778), both inclusive.
 	/// </summary>
-	static readonly Vector2Int MinAspectRation = new Vector2Int(4, 3);
-	static readonly Vector2Int MaxAspectRation = new Vector2Int(16, 9);
+	static readonly Vector2Int MinAspectRatio = new Vector2Int(4, 3);
+	static readonly Vector2Int MaxAspectRatio = new Vector2Int(16, 9);
 
 	public RenderHelper()
 	{
@@ -81,8 +81,8 @@ public class RenderHelper
 
 	private static bool isGood(Resolution resolution)
 	{
-		var minAspect = (float)MinAspectRation.x / (float)MinAspectRation.y;
-		var maxAspect = (float)MaxAspectRation.x / (float)MaxAspectRation.y;
+		var minAspect = (float)MinAspectRatio.x / (float)MinAspectRatio.y;
+		var maxAspect = (float)MaxAspectRatio.x / (float)MaxAspectRatio.y;
 
 		var curAspect = (float)resolution.width / (float)resolution.height;
 

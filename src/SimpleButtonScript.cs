@@ -89,7 +89,7 @@ public class SimpleButtonScript : MonoBehaviour
         }
     }
 
-    public void setAplha(float alpha)
+    public void setAlpha(float alpha)
     {
         // Only the alpha changes; each part keeps its tint.
         Image.color = new Color(Image.color.r, Image.color.g, Image.color.b, alpha);

@@ -396,7 +396,7 @@ public class MainMenuUI : MonoBehaviour
             yield return new WaitForSeconds(5f);
         }
         MoreGamesButton.setVisible(true);
-        MoreGamesButton.setAplha(0f);
+        MoreGamesButton.setAlpha(0f);
         yield return new WaitForEndOfFrame();
         bool finished = false;
         float alpha = 0f;
@@ -408,7 +408,7 @@ public class MainMenuUI : MonoBehaviour
                 alpha = 1f;
                 finished = true;
             }
-            MoreGamesButton.setAplha(alpha);
+            MoreGamesButton.setAlpha(alpha);
             yield return null;
         }
     }
