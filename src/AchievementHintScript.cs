@@ -99,7 +99,7 @@ public class AchievementHintScript : MonoBehaviour
 
 	private void fitInScreen()
 	{
-		bool fixed_ = false;
+		bool moved = false;
 		Vector3 pos = transform.position;
 
 		// Height adds the frame's local y offset, as the pivot sits at the bottom; both sizes are
@@ -109,7 +109,7 @@ public class AchievementHintScript : MonoBehaviour
 		if (bot > Screen.height)
         {
 			pos.y = Screen.height - h;
-			fixed_ = true;
+			moved = true;
         }
 
 		float w = Panel.rectTransform.rect.width * transform.localToWorldMatrix.lossyScale.y;
@@ -117,22 +117,22 @@ public class AchievementHintScript : MonoBehaviour
 		if (right > Screen.width)
         {
 			pos.x = Screen.width - w / 2f;
-			fixed_ = true;
+			moved = true;
         }
 		else if (pos.x - w / 2f < 0)
         {
 			pos.x = w / 2;
-			fixed_ = true;
+			moved = true;
         }
 
-		if (fixed_)
+		if (moved)
 			transform.position = pos;
 	}
 
 	public void setPosition(Vector2 worldPosition)
 	{
-		Vector2 threePos = Camera.WorldToScreenPoint(worldPosition);
-		transform.position = threePos;
+		Vector2 screenPos = Camera.WorldToScreenPoint(worldPosition);
+		transform.position = screenPos;
 
 		fitInScreen();
 	}

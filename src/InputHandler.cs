@@ -173,7 +173,7 @@ public class InputHandler
 	private void checkTouches()
 	{
 
-		InputState lastState = State;
+		InputState newState = State;
 
 		List<Touch> activeTouches = new List<Touch>();
 
@@ -189,7 +189,6 @@ public class InputHandler
 
 		int nTouchNum = activeTouches.Count;
 
-		// lastState is reused here as the new state being computed, not the previous one.
 		switch (State)
 		{
 			case InputState.None:
@@ -199,11 +198,11 @@ public class InputHandler
 					// left after a pinch does not navigate.
 					if (nTouchNum == 1 && Input.touches[0].phase == TouchPhase.Began)
 					{
-						lastState = InputState.Navigate;
+						newState = InputState.Navigate;
 					}
 					else if (nTouchNum == 2)
 					{
-						lastState = InputState.Scroll;
+						newState = InputState.Scroll;
 					}
 				}
 				break;
@@ -212,7 +211,7 @@ public class InputHandler
 				{
 					if (nTouchNum != 1)
 					{
-						lastState = (nTouchNum == 2) ? InputState.Scroll : InputState.None;
+						newState = (nTouchNum == 2) ? InputState.Scroll : InputState.None;
 					}
 				}
 				break;
@@ -225,7 +224,7 @@ public class InputHandler
 				}
 				else
 				{
-					lastState = InputState.None;
+					newState = InputState.None;
 				}
 				break;
 		}
@@ -235,7 +234,7 @@ public class InputHandler
 		{
 			// The enum value doubles as the touch count to keep: Navigate keeps one, Scroll keeps
 			// two, None keeps none.
-			if (i < (int)lastState && i < activeTouches.Count)
+			if (i < (int)newState && i < activeTouches.Count)
 			{
 				// Previous position is rebuilt by subtracting this frame's delta.
 				mTouches[i] = new InputTouch(activeTouches[i].position, activeTouches[i].position - activeTouches[i].deltaPosition, activeTouches[i].phase);
@@ -274,9 +273,9 @@ public class InputHandler
 			}
 		}
 
-		if (lastState != State)
+		if (newState != State)
 		{
-			State = lastState;
+			State = newState;
 		}
 	}
 

@@ -334,18 +334,18 @@ public class IspyScript: MonoBehaviour
 
     public bool onSingleTouchUp(Vector2 worldPosition)
     {
-        bool outBool = false;
+        bool gameWon = false;
         // A drag ends by clamping the object into the field. A touch that never passed the drag
         // threshold counts as a click.
         if (CapturedObject.Key != null && DragEnabled) fitObjectInBounds(CapturedObject.Key);
-        else if (!DragEnabled) outBool = onClick();
+        else if (!DragEnabled) gameWon = onClick();
         CapturedObject = new KeyValuePair<GameObject, SpriteRenderer>(null, null);
         DragEnabled = false;
-        if (outBool)
+        if (gameWon)
         {
             StartCoroutine(disappearCoroutine());
         }
-        return outBool;
+        return gameWon;
     }
 
     public void onSingleTouchMove(Vector2 worldPosition)
@@ -393,14 +393,14 @@ public class IspyScript: MonoBehaviour
             // previous one and the newly captured one.
             if (FocusedObject != null && lastFocusedObject != null && FocusedObject != lastFocusedObject)
             {
-                bool boolObj1, boolObj2;
-                bool extObj1, extObj2;
-                string objName1 = IspyData.parseObjectName(FocusedObject.name, out boolObj1, out extObj1);
-                string objName2 = IspyData.parseObjectName(lastFocusedObject.name, out boolObj2, out extObj2);
+                bool secondObj1, secondObj2;
+                bool identicalObj1, identicalObj2;
+                string objName1 = IspyData.parseObjectName(FocusedObject.name, out secondObj1, out identicalObj1);
+                string objName2 = IspyData.parseObjectName(lastFocusedObject.name, out secondObj2, out identicalObj2);
                 // Both names must share a base name. In PairsNormal the first parsed flag must
                 // differ between the two objects; in PairsIdentical it must be equal. Comparing
                 // the inequality with the mode test covers both rules in one expression.
-                if ((objName1 == objName2) && (boolObj1 != boolObj2) == (GameMode == Layout.IspyMode.PairsNormal))
+                if ((objName1 == objName2) && (secondObj1 != secondObj2) == (GameMode == Layout.IspyMode.PairsNormal))
                 {
                     SpriteRenderer frameSpriteRenderer = transform.Find("frame").GetComponent<SpriteRenderer>();
                     int mainSortingOrder = frameSpriteRenderer.sortingOrder + 1;
@@ -415,9 +415,9 @@ public class IspyScript: MonoBehaviour
                         // order, so removing that single entry removes the pair.
                         for (int i = 0; i < Objects.Count; i++)
                         {
-                            GameObject oBool = Objects[i].Key;
-                            GameObject oExt = Objects[i].Value;
-                            if ((oBool == FocusedObject && oExt == lastFocusedObject) || (oBool == lastFocusedObject && oExt == FocusedObject))
+                            GameObject firstObj = Objects[i].Key;
+                            GameObject extendedObj = Objects[i].Value;
+                            if ((firstObj == FocusedObject && extendedObj == lastFocusedObject) || (firstObj == lastFocusedObject && extendedObj == FocusedObject))
                             {
                                 Objects.RemoveAt(i);
                                 break;
@@ -474,9 +474,9 @@ public class IspyScript: MonoBehaviour
                     clicked = true;
                     for (int i = 0; i < Objects.Count; i++)
                     {
-                        GameObject oBool = Objects[i].Key;
-                        GameObject oExt = Objects[i].Value;
-                        if (oBool == FocusedObject || oExt == FocusedObject)
+                        GameObject firstObj = Objects[i].Key;
+                        GameObject extendedObj = Objects[i].Value;
+                        if (firstObj == FocusedObject || extendedObj == FocusedObject)
                         {
                             Objects.RemoveAt(i);
                             break;
@@ -781,8 +781,8 @@ public class IspyScript: MonoBehaviour
         foreach (IspyData.ObjectData item in ispyData.Objects)
         {
             bool extended;
-            bool boolOnly;
-            string objName = IspyData.parseObjectName(item.Name, out extended, out boolOnly);
+            bool identical;
+            string objName = IspyData.parseObjectName(item.Name, out extended, out identical);
             // Variant 2 sprites are loaded for extended names, variant 1 for all others.
             string loadName = (extended) ? objName + "2" : objName + "1";
             Sprite sprite = Resources.Load("gfx/object/" + loadName, typeof(Sprite)) as Sprite;
@@ -927,17 +927,17 @@ public class IspyScript: MonoBehaviour
         // Without an ispy sprite nothing is set up: bounds stay empty and no ring mesh is built.
         if (planeSpriteRenderer == null) return planeSpriteRenderer;
 
-        Vector3 unkScale = transform.localScale;
+        Vector3 scale = transform.localScale;
         SpriteRenderer spriteRendFrame = transform.Find("frame").GetComponent<SpriteRenderer>();
         Vector3 frameSizes = spriteRendFrame.bounds.size;
-        frameSizes.x /= unkScale.x;
-        frameSizes.y /= unkScale.y;
-        frameSizes.z /= unkScale.z;
+        frameSizes.x /= scale.x;
+        frameSizes.y /= scale.y;
+        frameSizes.z /= scale.z;
         SpriteRenderer spriteRendPlane = transform.Find("plane").GetComponent<SpriteRenderer>();
         Vector3 planeSizes = spriteRendPlane.bounds.size;
-        planeSizes.x /= unkScale.x;
-        planeSizes.y /= unkScale.y;
-        planeSizes.z /= unkScale.z;
+        planeSizes.x /= scale.x;
+        planeSizes.y /= scale.y;
+        planeSizes.z /= scale.z;
         // Field bounds are inset by 0.4 on every side. For example, a plane 10 wide gives xMin
         // -4.6 and a width of 9.2.
         FieldBounds.Set(-planeSizes.x / 2f + 0.4f, -planeSizes.y / 2f + 0.4f, planeSizes.x - 0.8f, planeSizes.y - 0.8f);
@@ -1098,10 +1098,10 @@ public class IspyScript: MonoBehaviour
         // Silhouette icons end at half alpha, matching their createSlotIcon colour.
         float initAlpha = (GameMode == Layout.IspyMode.SingleSilhouette) ? 0.5f : 1f;
 
-        foreach (KeyValuePair<string, SpriteRenderer> jobject in ObjectSpriteRenderers)
+        foreach (KeyValuePair<string, SpriteRenderer> entry in ObjectSpriteRenderers)
         {
-            jobject.Value.enabled = true;
-            jobject.Value.color = new Color(jobject.Value.color.r, jobject.Value.color.g, jobject.Value.color.b, 0f);
+            entry.Value.enabled = true;
+            entry.Value.color = new Color(entry.Value.color.r, entry.Value.color.g, entry.Value.color.b, 0f);
         }
 
         frameSpriteRenderer.color = new Color(1f, 1f, 1f, 0f);
@@ -1144,10 +1144,10 @@ public class IspyScript: MonoBehaviour
                 }
             }
 
-            foreach (KeyValuePair<string, SpriteRenderer> jobject in ObjectSpriteRenderers)
+            foreach (KeyValuePair<string, SpriteRenderer> entry in ObjectSpriteRenderers)
             {
                 // Objects fade in to the unselected alpha, 0.75 on transparent layouts.
-                jobject.Value.color = new Color(jobject.Value.color.r, jobject.Value.color.g, jobject.Value.color.b, alpha * UnselectedColor.a);
+                entry.Value.color = new Color(entry.Value.color.r, entry.Value.color.g, entry.Value.color.b, alpha * UnselectedColor.a);
             }
 
             yield return null;
