@@ -4,7 +4,6 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 using static InputHandler;
-using static UIFaderScript;
 
 /// <summary>
 /// Drives the intro as one coroutine, then loads the mahjong scene when the last narrated line is
@@ -209,7 +208,7 @@ public class IntroScript : MonoBehaviour
 
         yield return new WaitForSeconds(5f);
 
-        fader.startShowing((FuncFaderClicked)null, 0f, 1f, 0.5f);
+        fader.startShowing(null, 0f, 1f, 0.5f);
 
         yield return new WaitForSeconds(2f);
 

@@ -358,7 +358,7 @@ public class IspyScript: MonoBehaviour
             {
                 DragEnabled = true;
                 // Records the start position once, when the drag begins.
-                ObjectPositionOnBeginDrag = (Vector2)CapturedObject.Key.transform.position;
+                ObjectPositionOnBeginDrag = CapturedObject.Key.transform.position;
             }
         }
         if (DragEnabled)
@@ -607,7 +607,7 @@ public class IspyScript: MonoBehaviour
         GameObject canvasObject = GameObject.Find("Canvas");
 
         GameObject spotsPref = Resources.Load("prefabs/ui/ispy_slots_pref", typeof(GameObject)) as GameObject;
-        IspySlots = (GameObject)Instantiate(spotsPref);
+        IspySlots = Instantiate(spotsPref);
         IspySlots.transform.SetParent(canvasObject.transform, false);
 
         checkSlotIcons();
@@ -618,7 +618,7 @@ public class IspyScript: MonoBehaviour
         Sprite sprite = Resources.Load("gfx/object/" + name, typeof(Sprite)) as Sprite;
         if (sprite == null) return;
 
-        GameObject o = (GameObject)Instantiate(IspyIconPref);
+        GameObject o = Instantiate(IspyIconPref);
         Image icon = o.GetComponent<Image>();
         Transform tr = IspySlots.transform.Find("slot" + (index + 1).ToString()).transform.Find("spot");
         icon.transform.SetParent(tr, false);
@@ -789,7 +789,7 @@ public class IspyScript: MonoBehaviour
             // Items without a sprite are skipped entirely and never enter Objects.
             if (sprite == null) continue;
 
-            GameObject obj = (GameObject)Instantiate(orig);
+            GameObject obj = Instantiate(orig);
             obj.name = item.Name;
             obj.transform.SetParent(transform, false);
             if (!extended)
@@ -858,7 +858,7 @@ public class IspyScript: MonoBehaviour
                     if (sprite == null) continue;
 
                     if (i == 1) name += "-";
-                    GameObject o = (GameObject)Instantiate(orig);
+                    GameObject o = Instantiate(orig);
                     o.name = name;
                     o.transform.SetParent(this.transform, false);
 
@@ -985,7 +985,7 @@ public class IspyScript: MonoBehaviour
             7, 6, 4
         };
 
-        GameObject outMesh = (GameObject)transform.Find("outmesh").gameObject;
+        GameObject outMesh = transform.Find("outmesh").gameObject;
         Mesh mesh = new Mesh();
         MeshFilter mf = outMesh.AddComponent<MeshFilter>();
         mf.mesh = mesh;
@@ -1035,7 +1035,7 @@ public class IspyScript: MonoBehaviour
                 Vector2 pos = new Vector2(firstScatterPosition.x + scatterInterval * x, firstScatterPosition.y + scatterInterval * y);
                 if (!targetCollider.OverlapPoint(pos)) continue;
 
-                GameObject particleObject = (GameObject)Instantiate(HintParticlesPref);
+                GameObject particleObject = Instantiate(HintParticlesPref);
                 particleObject.transform.position = pos;
                 // Parenting keeps the particles on the object while it scales or moves.
                 particleObject.transform.SetParent(obj.transform, true);

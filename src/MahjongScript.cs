@@ -127,9 +127,9 @@ public class MahjongScript : MonoBehaviour
 
         TilePref = Resources.Load("prefabs/scene/tile_pref", typeof(GameObject)) as GameObject;
         GameObject tileSelectPref = Resources.Load("prefabs/scene/tile_select_pref", typeof(GameObject)) as GameObject;
-        GameObject tileSelect = GameObject.Instantiate(tileSelectPref) as GameObject;
+        GameObject tileSelect = GameObject.Instantiate(tileSelectPref);
         TileSelectMeshRenderer = tileSelect.GetComponent<MeshRenderer>();
-        TileSelectSkeleton = tileSelect.GetComponent<SkeletonAnimation>(); ;
+        TileSelectSkeleton = tileSelect.GetComponent<SkeletonAnimation>();
         TileSelectMeshRenderer.enabled = false;
         TileBounds = TilePref.GetComponent<SpriteRenderer>().sprite.bounds;
         FaderPref = Resources.Load("prefabs/ui/mahjong_fader_pref", typeof(GameObject)) as GameObject;
@@ -153,7 +153,7 @@ public class MahjongScript : MonoBehaviour
         MahjongUI = camera.GetComponent<MahjongUI>();
 
         GameObject backPlanePref = Resources.Load("prefabs/scene/back_plane_pref", typeof(GameObject)) as GameObject;
-        GameObject backPlane = GameObject.Instantiate(backPlanePref) as GameObject;
+        GameObject backPlane = GameObject.Instantiate(backPlanePref);
         if (GameScript.Level.BackGround != string.Empty)
         {
             backPlane.GetComponent<SpriteRenderer>().sprite = Resources.Load("gfx/back/" + GameScript.Level.BackGround, typeof(Sprite)) as Sprite;
@@ -300,7 +300,7 @@ public class MahjongScript : MonoBehaviour
             GameObject tileGObject = null;
             if (tile.GameObject == null)
             {
-                tileGObject = GameObject.Instantiate(TilePref) as GameObject;
+                tileGObject = GameObject.Instantiate(TilePref);
                 tileGObject.name = Tile.uid2name(tile.TileId);
 
                 Vector2 targetPosition = getTileTargetPosition(tile);
@@ -398,7 +398,7 @@ public class MahjongScript : MonoBehaviour
             removeIspy();
         }
 
-        GameObject obj = GameObject.Instantiate(IspyPref) as GameObject;
+        GameObject obj = GameObject.Instantiate(IspyPref);
         IspyScript = obj.GetComponent<IspyScript>();
         IspyScript.GameMode = GameScript.Level.CurrentLayout.IspyGameMode;
 
@@ -407,7 +407,7 @@ public class MahjongScript : MonoBehaviour
 
     void launchDialog(DialogMgr.Dialog dialog, bool before, bool playAppear)
     {
-        GameObject cs = GameObject.Instantiate(CharacterPref) as GameObject;
+        GameObject cs = GameObject.Instantiate(CharacterPref);
         CharacterScript = cs.GetComponent<CharacterScript>();
         CharacterScript.Dialog = dialog;
         CharacterScript.Before = before;
@@ -679,7 +679,7 @@ public class MahjongScript : MonoBehaviour
         bool finished = false;
 
         GameObject canvas = GameObject.Find("Canvas");
-        GameObject faderObject = GameObject.Instantiate(FaderPref) as GameObject;
+        GameObject faderObject = GameObject.Instantiate(FaderPref);
         Image faderImage = faderObject.GetComponent<Image>();
         faderImage.transform.SetParent(canvas.transform, false);
 
@@ -840,13 +840,13 @@ public class MahjongScript : MonoBehaviour
             if (t.Layer != 0) continue;
             Vector2 pos = getTileTargetPosition(t);
 
-            GameObject psGo = GameObject.Instantiate(tileBottomSmokePref) as GameObject;
+            GameObject psGo = GameObject.Instantiate(tileBottomSmokePref);
             psGo.transform.position = pos;
             ParticleSystem ps = psGo.GetComponent<ParticleSystem>();
             ps.GetComponent<ParticleSystemRenderer>().sortingOrder = 2;
             particleSystems.Add(ps);
 
-            psGo = GameObject.Instantiate(tileTopSmokePref) as GameObject;
+            psGo = GameObject.Instantiate(tileTopSmokePref);
             psGo.transform.position = pos;
             ps = psGo.GetComponent<ParticleSystem>();
             ps.GetComponent<ParticleSystemRenderer>().sortingOrder = 20000;
@@ -1042,7 +1042,7 @@ public class MahjongScript : MonoBehaviour
         ParticleSystem particles = null;
         if (particlesPref != null)
         {
-            GameObject particlesGo = GameObject.Instantiate(particlesPref) as GameObject;
+            GameObject particlesGo = GameObject.Instantiate(particlesPref);
             particlesGo.transform.SetParent(obj.transform, false);
             particles = particlesGo.GetComponent<ParticleSystem>();
             particles.Play();
@@ -1115,7 +1115,7 @@ public class MahjongScript : MonoBehaviour
         GameObject magicPref = pentagram ?
             Resources.Load("creepycat/psmagic_18_pref", typeof(GameObject)) as GameObject :
             Resources.Load("creepycat/psmagic_02_pref", typeof(GameObject)) as GameObject;
-        GameObject magicGo = GameObject.Instantiate(magicPref) as GameObject;
+        GameObject magicGo = GameObject.Instantiate(magicPref);
         ParticleSystem magic = magicGo.GetComponent<ParticleSystem>();
         magic.Play();
         magic.GetComponent<ParticleSystemRenderer>().sortingOrder = 1001;

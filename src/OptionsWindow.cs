@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.Events;
 
 /// <summary>
 /// Options dialog; each control writes straight into the current profile and applies the change at
@@ -53,20 +52,20 @@ public class OptionsWindow : UIWindow
         // Set before the listener is attached, so loading the stored volume does not start the
         // preview loop.
         SfxSlider.value = SoundManager.Volume;
-        SfxSlider.onValueChanged.AddListener(new UnityAction<float>(handleSfxSliderChanged));
+        SfxSlider.onValueChanged.AddListener(handleSfxSliderChanged);
         var sfxSliderListenerScript = SfxSlider.GetComponent<SliderListenerScript>();
-        sfxSliderListenerScript.EndDrag += new EndSliderDragEventHandler(handleSfxSliderEndDrag);
-        sfxSliderListenerScript.BeginDrag += new EndSliderDragEventHandler(handleSfxSliderBeginDrag);
+        sfxSliderListenerScript.EndDrag += handleSfxSliderEndDrag;
+        sfxSliderListenerScript.BeginDrag += handleSfxSliderBeginDrag;
 
         MusicSlider = CurrentPanel.transform.Find("music_slider").gameObject.GetComponent<Slider>();
         // The listener is attached before the value is set, so setting the stored level fires
         // handleMusicSliderChanged once and writes the same value back.
-        MusicSlider.onValueChanged.AddListener(new UnityAction<float>(handleMusicSliderChanged));
+        MusicSlider.onValueChanged.AddListener(handleMusicSliderChanged);
         // The profile keeps music as 0..100; the slider works in 0..1, so 75 becomes 0.75.
         MusicSlider.value = GameScript.ProfileMgr.getInt("music") / 100.0f;
         var musicSliderListenerScript = MusicSlider.GetComponent<SliderListenerScript>();
-        musicSliderListenerScript.EndDrag += new EndSliderDragEventHandler(handleMusicSliderEndDrag);
-        musicSliderListenerScript.BeginDrag += new EndSliderDragEventHandler(handleMusicSliderBeginDrag);
+        musicSliderListenerScript.EndDrag += handleMusicSliderEndDrag;
+        musicSliderListenerScript.BeginDrag += handleMusicSliderBeginDrag;
 
         var loc = GameScript.Localization;
         CurrentPanel.transform.Find("caption").gameObject.GetComponent<Text>().text = loc.getString("options");
@@ -77,7 +76,7 @@ public class OptionsWindow : UIWindow
         if (EnableMainMenuButton)
         {
             var scriptComponent = mainmenu_button.GetComponent<SimpleButtonScript>();
-            scriptComponent.addListener(new UnityAction(handleMainMenuClick));
+            scriptComponent.addListener(handleMainMenuClick);
             scriptComponent.setText(loc.getString("main_menu"));
         }
         else
@@ -89,14 +88,14 @@ public class OptionsWindow : UIWindow
         FullscreenToggle = CurrentPanel.transform.Find("fullscreen_toggle").gameObject.GetComponent<Toggle>();
         FullscreenToggle.transform.Find("Label").gameObject.GetComponent<Text>().text = loc.getString("full_screen");
         FullscreenToggle.isOn = GameScript.ProfileMgr.getBool("fullscreen");
-        FullscreenToggle.onValueChanged.AddListener(new UnityAction<bool>(handleFullscreenToggleValueChanged));
+        FullscreenToggle.onValueChanged.AddListener(handleFullscreenToggleValueChanged);
 
         CursorToggle = CurrentPanel.transform.Find("cursor_toggle").gameObject.GetComponent<Toggle>();
         CursorToggle.transform.Find("Label").gameObject.GetComponent<Text>().text = loc.getString("custom_cursor");
         CursorToggle.isOn = GameScript.ProfileMgr.getBool("customcursor");
-        CursorToggle.onValueChanged.AddListener(new UnityAction<bool>(handleCursorToggleValueChanged));
+        CursorToggle.onValueChanged.AddListener(handleCursorToggleValueChanged);
 
-        CurrentPanel.transform.Find("close_button").GetComponent<Button>().onClick.AddListener(new UnityAction(handleCloseClick));
+        CurrentPanel.transform.Find("close_button").GetComponent<Button>().onClick.AddListener(handleCloseClick);
 
         // Listeners go on last so that no handler runs against a half-built panel.
         applyAppear(true, false);

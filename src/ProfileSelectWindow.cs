@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 /// <summary>
@@ -73,25 +72,25 @@ public class ProfileSelectWindow : UIWindow
 
         CreateButton = CurrentPanel.transform.Find("create_button").GetComponent<SimpleButtonScript>();
         CreateButton.setText(GameScript.Localization.getString("create_profile"));
-        CreateButton.addListener(new UnityAction(handleCreateClick));
+        CreateButton.addListener(handleCreateClick);
 
         RemoveButton = CurrentPanel.transform.Find("remove_button").GetComponent<SimpleButtonScript>();
         RemoveButton.setText(GameScript.Localization.getString("remove_profile"));
-        RemoveButton.addListener(new UnityAction(handleRemoveClick));
+        RemoveButton.addListener(handleRemoveClick);
 
         OkButton = CurrentPanel.transform.Find("ok_button").GetComponent<SimpleButtonScript>();
         OkButton.setText(GameScript.Localization.getString("ok"));
-        OkButton.addListener(new UnityAction(handleOkClick));
+        OkButton.addListener(handleOkClick);
 
         for (int i = 0; i < 4; ++i)
         {
             ProfileButtons[i] = CurrentPanel.transform.Find("profile_button_" + (i + 1).ToString()).GetComponent<SimpleButtonScript>();
-            ProfileButtons[i].addListener(new UnityAction(handleProfileClick));
+            ProfileButtons[i].addListener(handleProfileClick);
         }
         
         updateButtons();
 
-        CurrentPanel.transform.Find("close_button").GetComponent<Button>().onClick.AddListener(new UnityAction(handleCloseClick));
+        CurrentPanel.transform.Find("close_button").GetComponent<Button>().onClick.AddListener(handleCloseClick);
 
         
         applyAppear(true, false);
@@ -129,17 +128,17 @@ public class ProfileSelectWindow : UIWindow
         NameRequestWindow overlap = new NameRequestWindow(GameScript.ProfileMgr.getFreePlayerName());
         overlap.show();
         Overlap = overlap;
-        overlap.OnHide += new FuncOnHide(handleOverlapHide);
+        overlap.OnHide += handleOverlapHide;
         // Hides this window while the overlap is open; handleOverlapHide shows it again.
         applyAppear(false, false);
     }
 
     private void handleRemoveClick()
     {
-        AlertRemoveProfile overlap = new global::AlertRemoveProfile();
+        AlertRemoveProfile overlap = new AlertRemoveProfile();
         overlap.show();
         Overlap = overlap;
-        overlap.OnHide += new FuncOnHide(handleOverlapHide);
+        overlap.OnHide += handleOverlapHide;
         applyAppear(false, false);
     }
 

@@ -147,7 +147,7 @@ public class MahjongUI : MonoBehaviour
         bringFaderToFront();
         if (mFaderScript != null)
         {
-            mFaderScript.startShowing(new UIFaderScript.FuncFaderClicked(handleFaderClicked), 0, 0.5f, 4f);
+            mFaderScript.startShowing(handleFaderClicked, 0, 0.5f, 4f);
         }
     }
 
@@ -177,7 +177,7 @@ public class MahjongUI : MonoBehaviour
         LevelCompleteWindow window = new LevelCompleteWindow();
         window.TextData = MahjongScript.GameScript.Localization.getString("levelcomplete");
         window.show();
-        window.OnHide += new UIWindow.FuncOnHide(onHide);
+        window.OnHide += onHide;
         mCurrentWindow = window;
         State = WindowState.LevelComplete;
     }
@@ -192,7 +192,7 @@ public class MahjongUI : MonoBehaviour
         InstructionsWindow window = new InstructionsWindow();
         window.TextData = MahjongScript.GameScript.Localization.getString(key);
         window.show();
-        window.OnHide += new UIWindow.FuncOnHide(onHide);
+        window.OnHide += onHide;
         mCurrentWindow = window;
         State = WindowState.Instructions;
     }
@@ -220,7 +220,7 @@ public class MahjongUI : MonoBehaviour
         showFader();
         OptionsWindow window = new OptionsWindow(true);
         window.show();
-        window.OnHide += new UIWindow.FuncOnHide(onHide);
+        window.OnHide += onHide;
         mCurrentWindow = window;
         State = WindowState.Options;
     }
@@ -261,19 +261,19 @@ public class MahjongUI : MonoBehaviour
         GameObject camera = GameObject.Find("camera");
         MahjongScript = camera.GetComponent<MahjongScript>();
         // get canvas
-        mCanvas = GameObject.Find("Canvas").GetComponent<Canvas>() as Canvas;
+        mCanvas = GameObject.Find("Canvas").GetComponent<Canvas>();
         GameObject prefab_fader = (GameObject)(Resources.Load("prefabs/ui/ui_fader_pref", typeof(GameObject)));
         mFader = GameObject.Instantiate(prefab_fader);
         mFader.transform.SetParent(mCanvas.transform, false);
         mFader.name = "ui_fader";
-        mFaderScript = mFader.GetComponent<UIFaderScript>() as UIFaderScript;
+        mFaderScript = mFader.GetComponent<UIFaderScript>();
         mFaderScript.Speed = 1f;
         // buttons
-        MenuButton = mCanvas.transform.Find("menu_button").GetComponent<SimpleButtonScript>() as SimpleButtonScript;
+        MenuButton = mCanvas.transform.Find("menu_button").GetComponent<SimpleButtonScript>();
         MenuButton.setText(MahjongScript.GameScript.Localization.getString("menu"));
         MenuButton.addListener(handleMenuClick);
         MenuButton.setVisible(false);
-        ShuffleButton = mCanvas.transform.Find("shuffle_button").GetComponent<SimpleButtonScript>() as SimpleButtonScript;
+        ShuffleButton = mCanvas.transform.Find("shuffle_button").GetComponent<SimpleButtonScript>();
         // In the Ispy state the shuffle button doubles as an instructions button;
         // handleShuffleClick makes the matching choice.
         if (MahjongScript.GameScript.State != GameScript.GameState.Ispy)
@@ -286,14 +286,14 @@ public class MahjongUI : MonoBehaviour
         }
         ShuffleButton.addListener(handleShuffleClick);
         ShuffleButton.setVisible(false);
-        HintButton = mCanvas.transform.Find("hint_button").GetComponent<ProgressButtonScript>() as ProgressButtonScript;
+        HintButton = mCanvas.transform.Find("hint_button").GetComponent<ProgressButtonScript>();
         HintButton.setText(MahjongScript.GameScript.Localization.getString("hint"));
         // Hint and skip start in progress, so both wait a full cooldown before the first use.
         HintButton.Duration = HintDuration;
         HintButton.State = ProgressButtonScript.ProgressState.InProgress;
         HintButton.addListener(handleHintClick);
         HintButton.show(false);
-        SkipButton = mCanvas.transform.Find("skip_button").GetComponent<ProgressButtonScript>() as ProgressButtonScript;
+        SkipButton = mCanvas.transform.Find("skip_button").GetComponent<ProgressButtonScript>();
         SkipButton.setText(MahjongScript.GameScript.Localization.getString("skip"));
         SkipButton.Duration = SkipMahjongDuration;
         SkipButton.State = ProgressButtonScript.ProgressState.InProgress;

@@ -51,7 +51,7 @@ public class MainMenuUI : MonoBehaviour
         UIFaderScript.FuncFaderClicked listener = null;
         if(doHandleClick)
         {
-            listener = new UIFaderScript.FuncFaderClicked(handleFaderClicked);
+            listener = handleFaderClicked;
         }
         mFaderScript.startShowing(listener, 0f, 0.5f, 4f);
     }
@@ -73,7 +73,7 @@ public class MainMenuUI : MonoBehaviour
         showFader(true);
         LanguageWindow window = new LanguageWindow();
         window.show();
-        window.OnHide += new UIWindow.FuncOnHide(onHide);
+        window.OnHide += onHide;
         mCurrentWindow = window;
         State = WindowState.SelectLanguage;
     }
@@ -90,7 +90,7 @@ public class MainMenuUI : MonoBehaviour
         showFader(true);
         AlertQuitWindow window = new AlertQuitWindow();
         window.show();
-        window.OnHide += new UIWindow.FuncOnHide(onHide);
+        window.OnHide += onHide;
         mCurrentWindow = window;
         State = WindowState.MoreGames;
     }
@@ -104,7 +104,7 @@ public class MainMenuUI : MonoBehaviour
         showFader(true);
         DifficultyWindow window = new DifficultyWindow();
         window.show();
-        window.OnHide += new UIWindow.FuncOnHide(onHide);
+        window.OnHide += onHide;
         mCurrentWindow = window;
         State = WindowState.Difficulty;
     }
@@ -118,7 +118,7 @@ public class MainMenuUI : MonoBehaviour
         showFader(true);
         MoreGamesWindow window = new MoreGamesWindow();
         window.show();
-        window.OnHide += new UIWindow.FuncOnHide(onHide);
+        window.OnHide += onHide;
         mCurrentWindow = window;
         // Sets State to AlertQuit, not MoreGames.
         State = WindowState.AlertQuit;
@@ -133,7 +133,7 @@ public class MainMenuUI : MonoBehaviour
         showFader(true);
         OptionsWindow window = new OptionsWindow(false);
         window.show();
-        window.OnHide += new UIWindow.FuncOnHide(onHide);
+        window.OnHide += onHide;
         mCurrentWindow = window;
         State = WindowState.Options;
     }
@@ -147,7 +147,7 @@ public class MainMenuUI : MonoBehaviour
         showFader(true);
         ProfileSelectWindow window = new ProfileSelectWindow();
         window.show();
-        window.OnHide += new UIWindow.FuncOnHide(onHide);
+        window.OnHide += onHide;
         mCurrentWindow = window;
         State = WindowState.Profiles;
     }
@@ -164,7 +164,7 @@ public class MainMenuUI : MonoBehaviour
         // Offers a free default name from the profile manager.
         NameRequestWindow window = new NameRequestWindow(GameScript.ProfileMgr.getFreePlayerName());
         window.show();
-        window.OnHide += new UIWindow.FuncOnHide(onHide);
+        window.OnHide += onHide;
         mCurrentWindow = window;
         State = WindowState.NameRequest;
     }
@@ -191,13 +191,13 @@ public class MainMenuUI : MonoBehaviour
     void Start()
     {
         // get canvas
-        mCanvas = GameObject.Find("Canvas").GetComponent<Canvas>() as Canvas;
+        mCanvas = GameObject.Find("Canvas").GetComponent<Canvas>();
         // fader
         GameObject prefab_fader = (GameObject)Resources.Load("prefabs/ui/ui_fader_pref", typeof(GameObject));
         mFader = GameObject.Instantiate(prefab_fader);
         mFader.transform.SetParent(mCanvas.transform, false);
         mFader.name = "ui_fader";
-        mFaderScript = mFader.GetComponent<UIFaderScript>() as UIFaderScript;
+        mFaderScript = mFader.GetComponent<UIFaderScript>();
         mFaderScript.Speed = 1f;
 
         GameObject gameCamera = GameObject.Find("camera");
@@ -207,14 +207,14 @@ public class MainMenuUI : MonoBehaviour
         GameScript = GameObject.Find("game").GetComponent<GameScript>();
 
         // ui
-        mCanvas.transform.Find("game_title1").GetComponent<Text>().text = GameScript.Localization.getString("gametitle1"); ;
-        mCanvas.transform.Find("game_title2").GetComponent<Text>().text = GameScript.Localization.getString("gametitle2"); ;
+        mCanvas.transform.Find("game_title1").GetComponent<Text>().text = GameScript.Localization.getString("gametitle1");
+        mCanvas.transform.Find("game_title2").GetComponent<Text>().text = GameScript.Localization.getString("gametitle2");
 
         // buttons
-        NewGameButton = mCanvas.transform.Find("buttons").Find("newgame_button").GetComponent<SimpleButtonScript>() as SimpleButtonScript;
+        NewGameButton = mCanvas.transform.Find("buttons").Find("newgame_button").GetComponent<SimpleButtonScript>();
         NewGameButton.addListener(handleNewGameClick);
         updateNewGameButtonText();
-        LanguageButton = mCanvas.transform.Find("buttons").Find("language_button").GetComponent<Button>() as Button;
+        LanguageButton = mCanvas.transform.Find("buttons").Find("language_button").GetComponent<Button>();
         // With a single language the button stays visible in layout but is disabled and its image
         // hidden.
         if (GameScript.BuildSettings.Languages.Length > 1)
@@ -235,18 +235,18 @@ public class MainMenuUI : MonoBehaviour
                 LanguageButton.GetComponent<Image>().sprite = sprite;
             }
         }
-        SelectProfileButton = mCanvas.transform.Find("buttons").Find("profile_button").GetComponent<SimpleButtonScript>() as SimpleButtonScript;
+        SelectProfileButton = mCanvas.transform.Find("buttons").Find("profile_button").GetComponent<SimpleButtonScript>();
         SelectProfileButton.setText(GameScript.Localization.getString("main_menu.select_profile"));
         SelectProfileButton.addListener(handleSelectProfileClick);
-        Button profileTitleButton = mCanvas.transform.Find("buttons").Find("profile_title_button").GetComponent<Button>() as Button;
-        ProfileTitleText = profileTitleButton.transform.Find("text").GetComponent<Text>() as Text;
+        Button profileTitleButton = mCanvas.transform.Find("buttons").Find("profile_title_button").GetComponent<Button>();
+        ProfileTitleText = profileTitleButton.transform.Find("text").GetComponent<Text>();
         updateProfileTitle();
         profileTitleButton.onClick.AddListener(handleSelectProfileClick);
-        OptionsButton = mCanvas.transform.Find("buttons").Find("options_button").GetComponent<SimpleButtonScript>() as SimpleButtonScript;
+        OptionsButton = mCanvas.transform.Find("buttons").Find("options_button").GetComponent<SimpleButtonScript>();
         OptionsButton.addListener(handleOptionsClick);
-        QuitButton = mCanvas.transform.Find("buttons").Find("quit_button").GetComponent<SimpleButtonScript>() as SimpleButtonScript;
+        QuitButton = mCanvas.transform.Find("buttons").Find("quit_button").GetComponent<SimpleButtonScript>();
         QuitButton.addListener(handleQuitClick);
-        MoreGamesButton = mCanvas.transform.Find("buttons").Find("moregames_button").GetComponent<SimpleButtonScript>() as SimpleButtonScript;
+        MoreGamesButton = mCanvas.transform.Find("buttons").Find("moregames_button").GetComponent<SimpleButtonScript>();
         MoreGamesButton.addListener(handleMoreGamesClick);
         MoreGamesButton.setText(GameScript.Localization.getString("main_menu.moregames"));
 
@@ -257,7 +257,7 @@ public class MainMenuUI : MonoBehaviour
             Invoke("showNameRequestWindow", 0.1f);
         }
 
-        MusicScript = GameObject.Find("music").GetComponent<MusicScript>() as MusicScript;
+        MusicScript = GameObject.Find("music").GetComponent<MusicScript>();
         MusicScript.selectGroup("menu", "");
 
         CursorScript.checkCursorVisible(GameScript);
@@ -266,7 +266,7 @@ public class MainMenuUI : MonoBehaviour
         if(PromoServiceScript.Instance != null && !PromoServiceScript.Instance.IsReady)
         {
             MoreGamesButton.setVisible(false);
-            PromoServiceScript.Instance.start(GameScript, "http://promo.example/promo2.xml", new PromoServiceScript.OnLoadCallback(onPromoLoaded));
+            PromoServiceScript.Instance.start(GameScript, "http://promo.example/promo2.xml", onPromoLoaded);
         }
     }
 	
