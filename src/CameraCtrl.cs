@@ -48,8 +48,7 @@ public class CameraCtrl
 
         float clampedAspect = Mathf.Clamp(camera.aspect, MINASPECT, MAXASPECT);
         // Maps aspect to 1 at 1.333 and 0 at 2.17; e.g. aspect 1.75 gives 1 - 0.417/0.837 ≈ 0.50.
-        float delta = 1f - (clampedAspect - MINASPECT) / (MAXASPECT - MINASPECT);
-        return delta;
+        return 1f - (clampedAspect - MINASPECT) / (MAXASPECT - MINASPECT);
     }
 
 
@@ -58,9 +57,7 @@ public class CameraCtrl
         float delta = getAspectDelta(camera);
 
         // Narrower screens get a larger maximum size; delta 0.5 gives about 5.77.
-        float maxValue = Mathf.Lerp(4.73f, 6.8f, delta);
-
-        MAXSIZE = maxValue;
+        MAXSIZE = Mathf.Lerp(4.73f, 6.8f, delta);
     }
 
 

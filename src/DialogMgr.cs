@@ -34,11 +34,9 @@ public class DialogMgr
 	/// </summary>
 	public void load()
 	{
-        string ctr = "dialog";
-
         Dialogs.Clear();
 
-		TextAsset asset = (TextAsset)Resources.Load(ctr);
+		TextAsset asset = (TextAsset)Resources.Load("dialog");
 
 		XmlDocument doc = new XmlDocument();
 		doc.LoadXml(asset.text);

@@ -19,9 +19,7 @@ public class GamePlay
 	/// </summary>
 	public void load()
 	{
-		string url = "gameplay";
-
-		TextAsset asset = (TextAsset)Resources.Load(url);
+		TextAsset asset = (TextAsset)Resources.Load("gameplay");
 
 		XmlDocument doc = new XmlDocument();
 		doc.LoadXml(asset.text);

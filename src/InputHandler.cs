@@ -137,8 +137,6 @@ public class InputHandler
 
 	private void checkMouse()
 	{
-		InputState lastState = State;
-
 		InputState inputState = InputState.None;
 
 		bool lmb = Input.GetMouseButton(0);

@@ -111,8 +111,6 @@ public class IspyData
 			}
 		}
 
-		// Despite the name, the result is true when at least one object was loaded.
-		bool empty = Objects.Count > 0;
-		return empty;
+		return Objects.Count > 0;
 	}
 }

@@ -1114,9 +1114,6 @@ public class IspyScript: MonoBehaviour
         bool finished = false;
         float progress = 0f;
 
-        finished = false;
-        progress = 0f;
-
         while (!finished)
         {
             progress += Time.deltaTime * 1f;

@@ -23,8 +23,7 @@ public class LanguageWindow : UIWindow
 
         CurrentPanel.transform.SetParent(canvas.transform, false);
 
-        GameScript gs = GameObject.Find("game").GetComponent<GameScript>();
-        CurrentPanel.transform.Find("text").GetComponent<Text>().text = gs.Localization.getString("select_language");
+        CurrentPanel.transform.Find("text").GetComponent<Text>().text = GameScript.Localization.getString("select_language");
 
         initButtons();
 

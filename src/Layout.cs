@@ -106,8 +106,7 @@ public class Layout
 						pair.Value.FaceId = rnd;
 				Tile tileA, tileB;
 				updateTouchableTiles();
-				bool final = getRandomPair(out tileA, out tileB);
-				return final;
+				return getRandomPair(out tileA, out tileB);
 			}
 		}
 		return true;

@@ -760,8 +760,6 @@ public class MahjongScript : MonoBehaviour
         FocusedTile = null;
         TileSelectMeshRenderer.enabled = false;
 
-        Vector2 center = new Vector2(0f, 0f);
-
         Dictionary<int, Vector2> positionsFrom = new Dictionary<int, Vector2>();
         foreach (Tile tile in GameScript.Level.CurrentLayout.Tiles)
         {

@@ -63,13 +63,12 @@ public class MapUI : MonoBehaviour
   /// </summary>
   public void showInstructions()
   {
-    string Key = "instructions.map";
     if(mCurrentWindow != null) {
       mCurrentWindow.hide(false);
     } // if
     showFader();
     InstructionsWindow InstructionsWindow = new InstructionsWindow();
-    InstructionsWindow.TextData = GameScript.Localization.getString(Key);
+    InstructionsWindow.TextData = GameScript.Localization.getString("instructions.map");
     InstructionsWindow.show();
     // onHide drops the fader and clears mCurrentWindow when this window closes.
     InstructionsWindow.OnHide += onHide;

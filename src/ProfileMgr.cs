@@ -160,8 +160,7 @@ public class ProfileMgr
 		// counter.
 		LocLanguage = xmlDataNode.Attributes["language"].Value;
 		ProfileCounter = int.Parse(xmlDataNode.Attributes["counter"].Value);
-		string curr = xmlDataNode.Attributes["current"].Value;
-		CurrentProfile = curr;
+		CurrentProfile = xmlDataNode.Attributes["current"].Value;
 
 		foreach (XmlNode xmlNode in xmlDataNode.ChildNodes)
         {
@@ -426,11 +425,11 @@ public class ProfileMgr
 		{
 			switch (key)
 			{
-				case "sound": return (85).ToString();
-				case "music": return (75).ToString();
-				case "fullscreen": return (1).ToString();
-				case "customcursor": return (1).ToString();
-				case "maxlevel": return (0).ToString();
+				case "sound": return "85";
+				case "music": return "75";
+				case "fullscreen": return "1";
+				case "customcursor": return "1";
+				case "maxlevel": return "0";
 			}
 			return string.Empty;
 		}

@@ -245,8 +245,7 @@ public class PromoServiceScript : MonoBehaviour
                     }
 
                     // список игр, у которых удалось загрузить картинку
-                    List<GameDefinition> finalDefinitions = definitions.Where(x => x.LoadedTexture != null).ToList();
-                    GameDefinitions = finalDefinitions.ToArray();
+                    GameDefinitions = definitions.Where(x => x.LoadedTexture != null).ToArray();
 
 
                     // When nothing loads, IsReady stays false and the callback never runs.
@@ -279,13 +278,11 @@ public class PromoServiceScript : MonoBehaviour
     public static Texture2D LoadTexturePng(string path, TextureFormat format = TextureFormat.ARGB32, bool isRepeat = true, bool isMipMap = true, bool compressed = false, int maxsize = -1)
     {
         byte[] rawImageFileData = LoadBytes(path);
-        Texture2D retval;
         Texture2D texture2D = new Texture2D(1, 1, format, isMipMap);
         texture2D.wrapMode = ((!isRepeat) ? TextureWrapMode.Clamp : TextureWrapMode.Repeat);
-        retval = texture2D;
         // LoadImage resizes the 1x1 placeholder to the decoded image size.
-        retval.LoadImage(rawImageFileData);
-        return retval;
+        texture2D.LoadImage(rawImageFileData);
+        return texture2D;
     }
 
     private string GetAssetCachePath()

@@ -480,8 +480,6 @@ public class MahjongUI : MonoBehaviour
     /// </summary>
     private void onHide(bool successfully)
     {
-        WindowState oldState = State;
-
         hideFader();
         
         mCurrentWindow = null;

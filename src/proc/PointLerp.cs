@@ -30,8 +30,7 @@ namespace proc
 		
 		private void updatePosition()
 		{
-			float progress = Progress;
-			Vector2 pos = Vector2.LerpUnclamped(From, To, progress);
+			Vector2 pos = Vector2.LerpUnclamped(From, To, Progress);
 			mObject.transform.position = new Vector3(pos.x, pos.y, mObject.transform.position.z);
 		}
 		
