@@ -477,12 +477,12 @@ public class MahjongScript : MonoBehaviour
                     // flags reset when the round began.
                     if (!GameScript.ProfileMgr.getBool("shuffleused")) GameScript.AchievementMgr.reach("intuitive");
                     if (!GameScript.ProfileMgr.getBool("hintused")) GameScript.AchievementMgr.reach("detective");
-                    if (StateTimer < 300f) GameScript.AchievementMgr.reach("professional");
+                    if (StateTimer < AchievementMgr.ProfessionalTime) GameScript.AchievementMgr.reach("professional");
                     break;
 
                 case GameScript.GameState.Ispy:
                     if (!GameScript.ProfileMgr.getBool("hintused")) GameScript.AchievementMgr.reach("independent");
-                    if (StateTimer < 300f) GameScript.AchievementMgr.reach("dashing");
+                    if (StateTimer < AchievementMgr.DashingTime) GameScript.AchievementMgr.reach("dashing");
                     if (GameScript.Level.LevelName == "13") GameScript.AchievementMgr.reach("watchful");
                     break;
             }

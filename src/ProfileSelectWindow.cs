@@ -11,7 +11,7 @@ public class ProfileSelectWindow : UIWindow
     private GameScript GameScript;
     private MusicScript MusicScript;
 
-    private SimpleButtonScript[] ProfileButtons = new SimpleButtonScript[4];
+    private SimpleButtonScript[] ProfileButtons = new SimpleButtonScript[ProfileMgr.MAXPROFILES];
     private SimpleButtonScript CreateButton;
     private SimpleButtonScript RemoveButton;
     private SimpleButtonScript OkButton;
@@ -24,7 +24,7 @@ public class ProfileSelectWindow : UIWindow
     public void updateButtons()
     {        
         int profileCount = GameScript.ProfileMgr.getProfileCount();
-        for (int i = 0; i < 4; ++i)
+        for (int i = 0; i < ProfileMgr.MAXPROFILES; ++i)
         {
             var btn = ProfileButtons[i];
             // Slots past the stored profile count are hidden, never destroyed, so indices always
@@ -52,7 +52,7 @@ public class ProfileSelectWindow : UIWindow
         }
 
         // Creation is blocked once all four slots are used.
-        CreateButton.setEnabled(profileCount < 4);
+        CreateButton.setEnabled(profileCount < ProfileMgr.MAXPROFILES);
 
         // An empty current name means no profile is selected, so there is nothing to remove.
         RemoveButton.setEnabled(GameScript.ProfileMgr.CurrentProfileName != string.Empty);
@@ -82,7 +82,7 @@ public class ProfileSelectWindow : UIWindow
         OkButton.setText(GameScript.Localization.getString("ok"));
         OkButton.addListener(handleOkClick);
 
-        for (int i = 0; i < 4; ++i)
+        for (int i = 0; i < ProfileMgr.MAXPROFILES; ++i)
         {
             ProfileButtons[i] = CurrentPanel.transform.Find("profile_button_" + (i + 1).ToString()).GetComponent<SimpleButtonScript>();
             ProfileButtons[i].addListener(handleProfileClick);
