@@ -105,8 +105,8 @@ public class AchievementHintScript : MonoBehaviour
 		// Height adds the frame's local y offset, as the pivot sits at the bottom; both sizes are
 		// scaled by lossyScale.y.
 		float h = (Panel.rectTransform.rect.height + Panel.transform.localPosition.y) * transform.localToWorldMatrix.lossyScale.y;
-		float  bot = pos.y + h;
-		if (bot > Screen.height)
+		float  top = pos.y + h;
+		if (top > Screen.height)
         {
 			pos.y = Screen.height - h;
 			moved = true;

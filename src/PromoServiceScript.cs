@@ -86,7 +86,7 @@ public class PromoServiceScript : MonoBehaviour
     IEnumerator Load(GameScript gameScript, string url)
     {
         // Waits for Unity's cache system before any request.
-        for (; !Caching.ready;) { yield return null; }
+        while (!Caching.ready) { yield return null; }
 
         WWW xml = new WWW(url);
         yield return xml;
